@@ -35,7 +35,7 @@ namespace DorleZo.classes
         // Functions
         /************************************************************************/
 
-        public void CreteLogEntry(string action, playlist_item Motiv, bool SystemEvent, bool MasterError)
+        public void CreteLogEntry(string action, playlist_item Motiv, bool SystemEvent = false, bool MasterError = false)
         {
             // We dont log anything when its a Local Playlist
             if (!isOffline)

@@ -99,7 +99,7 @@ namespace DorleZo
             return (SolidColorBrush)new BrushConverter().ConvertFrom("#ffffff");
         }
 
-        public object PlaylistItem_Create(string ImportedFile, PlayList PlayListLevel, ArrayList LoadTemplate = null)
+        public dynamic PlaylistItem_Create(string ImportedFile, PlayList PlayListLevel, ArrayList LoadTemplate = null)
         {
             PlayListMainCom = PlayListLevel;
 
@@ -352,7 +352,7 @@ namespace DorleZo
             }
         }
 
-        public void Push(string state)
+        public void Push(string state = "")
         {
             asrun.Visibility = Visibility.Collapsed;
             onair.Visibility = Visibility.Collapsed;

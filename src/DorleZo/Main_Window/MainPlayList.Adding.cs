@@ -13,7 +13,6 @@ using System.Xml.Linq;
 using MySql.Data.MySqlClient;
 using System.Web.Script.Serialization;
 using DorleZo.classes;
-using DorleZo.classes.searchlist;
 
 
 namespace DorleZo

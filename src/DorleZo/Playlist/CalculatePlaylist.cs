@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DorleZo.classes;
-using DorleZo.Plugins.classes;
 using System.Collections;
 
 namespace DorleZo
