@@ -215,7 +215,7 @@ namespace DorleZo.classes
                             if (MailServerOptions["msg_shutdown"] != "") { message.Body = @MailServerOptions["msg_shutdown"]; }
                         }
 
-                        SmtpClient smtp = new SmtpClient(MailServerOptions["smtp_server"]);
+                        SmtpClient smtp = new SmtpClient(MailServerOptions["smtp_server"], System.Convert.ToInt32(MailServerOptions["smtp_port"]));
                         smtp.Credentials = new System.Net.NetworkCredential(MailServerOptions["smtp_username"], MailServerOptions["smtp_password"]);
                         smtp.EnableSsl = System.Convert.ToBoolean(MailServerOptions["smtp_ssl"]);
 

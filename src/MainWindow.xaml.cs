@@ -383,7 +383,7 @@ namespace DorleZo
         private void LoadTemplate(String filename = "")
         {
             ProcessStartInfo sInfo = new ProcessStartInfo();
-            sInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"\PlyCast.exe";
+            sInfo.FileName = AppDomain.CurrentDomain.BaseDirectory + @"\DorleZo.exe";
             sInfo.Arguments = "\"" + filename + "\"";
             Process.Start(sInfo);
 

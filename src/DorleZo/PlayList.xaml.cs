@@ -1456,6 +1456,7 @@ namespace DorleZo {
                             if (Convert.ToInt32(InitInst.AutoSave) > 0) {
                                 AutoSaveTimer.Tick += new EventHandler(AutoSaveTimer_Tick);
                                 AutoSaveTimer.Interval = new TimeSpan(0, Convert.ToInt32(InitInst.AutoSave), 0);
+                                AutoSaveTimer.Start();
                             }
                             StartUpTimer.Start();
                         }));
