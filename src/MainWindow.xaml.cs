@@ -401,7 +401,7 @@ namespace DorleZo
             saveFileDialog.Filter = "DorleZo Template File (*.plyt)|*.plyt";
             if (saveFileDialog.ShowDialog() == true)
             {
-                PlayListFile = saveFileDialog.FileName;
+                MainPlaylist.PlayListFile = saveFileDialog.FileName;
                 MainPlaylist.SavePlaylist();
             }
         }

@@ -1333,6 +1333,7 @@ namespace DorleZo {
                 Temper.Add("");
                 Temper.Add("");
                 Temper.Add("");
+                Temper.Add("");
                 playlist_item PlayListItem = new playlist_item();
 
                 PlayListItem = PlayListItem.PlaylistItem_Create("Error.plyevent", this, Temper);

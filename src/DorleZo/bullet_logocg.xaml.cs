@@ -38,6 +38,7 @@ namespace DorleZo
                 LogoMode = BulletMode;
                 LogoText.Text = BulletName;
                 CGID = Convert.ToInt32(Lister[0]);
+                LogoID = CurrentLogo;
                 CGLayer = Convert.ToInt32(Lister[1]);
                 CGUpTime = new TimeSpan(0);
                 if (TimeSpan.TryParse(Lister[2].ToString(), out CGUpTime))
