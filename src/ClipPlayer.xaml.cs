@@ -51,6 +51,8 @@ namespace DorleZo
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
+            main_tcin = PlayItem.TC_IN;
+            main_tcout = PlayItem.TC_OUT;
             tcout.Visibility = Visibility.Collapsed;
             mainmedia.LoadedBehavior = MediaState.Manual;
             mainmedia.ScrubbingEnabled = true;

@@ -180,7 +180,7 @@ namespace DorleZo.classes
                     playlist_item lastItem = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[MainPlaylist.PrimaryPlaylist.Children.Count - 1];
                     Vector lastItemPos = VisualTreeHelper.GetOffset(lastItem);
 
-                    Addarker(PlayBrainClass.OnAirRow, MainPlaylist, lastItemPos.Y, @"#379757", MainPlaylist.GetIndexbItem(lastItem).ToString());
+                    Addarker(PlayBrainClass.OnAirRow, MainPlaylist, lastItemPos.Y, @"#379757", MainPlaylist.GetIndexbItem(PlayBrainClass.OnAirRow).ToString());
                 }
             }
             catch

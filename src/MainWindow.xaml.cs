@@ -177,6 +177,10 @@ namespace DorleZo
                         foreach (playlist_item item in CopyDG)
                         {
 
+                            if (MainPlaylist.GetIndexbItem(item) > -1 && MainPlaylist.GetIndexbItem(item) < Indexer)
+                            {
+                                Indexer--;
+                            }
                             MainPlaylist.PrimaryPlaylist.Children.Remove(item);
                             MainPlaylist.PrimaryPlaylist.Children.Insert(Indexer, item);
                             if(item.SourceFile == "Fix.plyevent")
@@ -189,6 +193,7 @@ namespace DorleZo
                             lasti = item;
                             lasti.Select();
                         }
+                        CopyDG.Reverse();
                     }
                     if (final != null && iscut == false)
                     {
@@ -231,6 +236,7 @@ namespace DorleZo
                             lasti = DLoad;
                             MainPlaylist.PrimaryPlaylist.Children.Insert(Indexer, DLoad);
                         }
+                        CopyDG.Reverse();
                     }
                     MainPlaylist.BeginCalculate();
                     iscut = false;

@@ -45,7 +45,7 @@ namespace DorleZo
                 CURRENT_UID = OnAirRow.UniqeID;
                 OnAirRow.Push("onair");
 
-                TimeSpan TS = DateTime.Now.Subtract(OnAirRow.StartTime);
+                TimeSpan TS = DateTime.Now.Subtract(OnAirRow.StartTime) + OnAirRow.TC_IN;
                 VideoServerClass.PlayPlaylistItem(true, OnAirRow.SourceFile, SeekToTime(TS, PlayInstance), true);
                 VideoServerClass.DisableAllCG(PlayInstance);
                 PlayInstance.CGLayers.PlayLogoByID(PlayInstance, OnAirRow, VideoServerClass, "play");

@@ -1308,7 +1308,7 @@ namespace DorleZo {
 
             } else {
                 string BackupStart = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.fff");
-                if (!(HoverIndexPut < 0)) {
+                if (!(HoverIndexPut < 0) && HoverIndexPut < PrimaryPlaylist.Children.Count) {
                     playlist_item BackUp = (playlist_item)PrimaryPlaylist.Children[HoverIndexPut];
 
                     BackupStart = BackUp.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff");

@@ -25,7 +25,7 @@ namespace DorleZo.classes
                         if (ff == "")
                         {
 
-                            ff = item.nametextbox.Text.ToString();
+                            ff = item.GetFileNameOnly;
                         }
                        
                     }
@@ -251,7 +251,7 @@ namespace DorleZo.classes
                 {
                     if (ff=="") { 
 
-                    ff =item.nametextbox.Text.ToString();
+                    ff =item.GetFileNameOnly;
                     }
 
                 }

@@ -543,6 +543,8 @@ namespace DorleZo.classes
             meta.Add(obj.Header);
             meta.Add("");
             meta.Add("");
+            meta.Add("");
+            meta.Add("");
             ArrayList uids = new ArrayList();
             playlist_item ite = new playlist_item();
             if (fitem != null && fitem.isAvailable)

@@ -188,7 +188,7 @@ namespace DorleZo.classes
             bool isPython = false;
             
             string FinalCommand = "EMPTY";
-            if (System.Uri.IsWellFormedUriString(LogoUri, UriKind.Absolute) == true)
+            if (System.Uri.IsWellFormedUriString(LogoUri.Replace("%", "%25"), UriKind.Absolute) == true)
             {
                 if (isReturning == true)
                 {
