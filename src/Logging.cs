@@ -170,9 +170,7 @@ namespace DorleZo.classes
                         string motiv_tcout = DBConform(LogItems["motiv_tcout"]);
 
                         myCommand.CommandText = @"INSERT INTO " + MySQLOptions["mysql_tablename"] + @" VALUES (NULL, '" + action + @"', '" + logdate + @"', '" + motiv_start + @"', '" + motiv_duration + @"', '" + motiv_source + @"', '" + motiv_name + @"', '" + motiv_tcin + @"', '" + motiv_tcout + @"');";
-                        myCommand.ExecuteNonQuery();
-
-                        Connection.Close();
+                        try { myCommand.ExecuteNonQuery(); } finally { Connection.Close(); }
                     }
                     catch
                     {
@@ -231,6 +229,8 @@ namespace DorleZo.classes
                         {
                             try { CreteLogEntry("MAIL SERVER ERROR", null, true, false); } catch { }
                         }
+                        smtp.Dispose();
+                        message.Dispose();
                     }
                     catch
                     {
@@ -253,7 +253,7 @@ namespace DorleZo.classes
                 {
                     try
                     {
-                        string query = @"SELECT count(*) FROM information_schema.TABLES WHERE (TABLE_NAME = @tablename);";
+                        string query = @"SELECT count(*) FROM information_schema.TABLES WHERE (TABLE_SCHEMA = DATABASE() AND TABLE_NAME = @tablename);";
 
                         MySqlConnection conn = new MySqlConnection(ConnectionString);
                         conn.Open();
@@ -262,8 +262,7 @@ namespace DorleZo.classes
                         MySqlDataAdapter da = new MySqlDataAdapter();
                         da.SelectCommand = cmd;
                         DataSet ds = new DataSet();
-                        da.Fill(ds);
-                        conn.Close();
+                        try { da.Fill(ds); } finally { conn.Close(); }
 
                         if (ds.Tables[0].Rows[0][0].ToString() == "0")
                         {
@@ -276,9 +275,7 @@ namespace DorleZo.classes
                                 myCommand.Connection = Connection;
 
                                 myCommand.CommandText = @"CREATE TABLE " + MySQLOptions["mysql_tablename"] + @" (id INT NOT NULL AUTO_INCREMENT, action VARCHAR(255) NULL, logdate DATETIME NULL, motiv_start DATETIME NULL, motiv_duration VARCHAR(45) NULL, motiv_source LONGTEXT NULL, motiv_name LONGTEXT NULL, motiv_tcin VARCHAR(45) NULL, motiv_tcout VARCHAR(45) NULL, PRIMARY KEY (id));";
-                                myCommand.ExecuteNonQuery();
-
-                                Connection.Close();
+                                try { myCommand.ExecuteNonQuery(); } finally { Connection.Close(); }
                             }
                             catch (Exception ex2)
                             {

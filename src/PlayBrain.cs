@@ -28,6 +28,12 @@ namespace DorleZo
                 
                 }
 
+                // Nothing has started yet (or the list is empty): nothing goes on air.
+                if (StartItem == null)
+                {
+                    return;
+                }
+
                 // Seek into the position from the start:
                 int CurrentDBI = PlayListForm.GetIndexbItem(StartItem);
                 foreach (playlist_item plist in PlayListForm.PrimaryPlaylist.Children)
@@ -387,10 +393,10 @@ namespace DorleZo
                                 if (item.CurrentState != "ASRUN")
                                 {
 
-                                    calcteller++;
                                     item.Push("asrun");
 
                                 }
+                                calcteller++;
                             }
                         }
                         else
@@ -400,10 +406,10 @@ namespace DorleZo
                                 if (item.CurrentState != "ASRUN")
                                 {
 
-                                    calcteller++;
                                     item.Push("asrun");
 
                                 }
+                                calcteller++;
                             }
 
                         }
@@ -456,7 +462,7 @@ namespace DorleZo
                             }
                         }
 
-                        TimeSpan TS = DateTime.Now.Subtract(OnAirRow.StartTime);
+                        TimeSpan TS = DateTime.Now.Subtract(OnAirRow.StartTime) + OnAirRow.TC_IN;
 
                         if (System.IO.Path.GetExtension(OnAirRow.SourceFile) == ".py")
                         {
@@ -531,7 +537,7 @@ namespace DorleZo
         {
 
             double GlobalTotalFrames = PlayInstance.GlobalTotalFrames;
-            double OneFrameTime = Math.Round(1000 / GlobalTotalFrames);
+            double OneFrameTime = 1000 / GlobalTotalFrames;
 
             double ValueFrames = Elm.TotalMilliseconds / OneFrameTime;
     

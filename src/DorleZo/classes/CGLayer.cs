@@ -345,7 +345,7 @@ namespace DorleZo.classes
             string[] words = keywords.Split(',');
             foreach (string word in words)
             {
-                if (text.ToUpper().Contains(word.ToUpper()))
+                if (word != "" && text.ToUpper().Contains(word.ToUpper()))
                 {
                     found = true;
                 }

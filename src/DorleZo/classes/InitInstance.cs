@@ -651,7 +651,7 @@ namespace DorleZo.classes
             string Imp2 = videomode.InnerText;
             string Imp3 = "";
             bool interlaced = Imp2.Contains("i");
-            Double Imp4 = Convert.ToInt32(Imp2.Substring(Imp2.Length - 4)) / 100;
+            Double Imp4 = Convert.ToInt32(Imp2.Substring(Imp2.Length - 4)) / 100.0;
             Imp4 = Math.Round(Imp4);
             GlobalTotalFrames = Convert.ToInt32(Imp4);
 

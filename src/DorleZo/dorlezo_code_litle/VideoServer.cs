@@ -30,6 +30,10 @@ namespace DorleZo.classes
 
         public CasparObjects.CasparCG _CasparCG = new CasparObjects.CasparCG();
 
+        // Commands go to the server one after another, in the order they were issued.
+        private Task CommandQueue = Task.CompletedTask;
+        private readonly object CommandQueueLock = new object();
+
         public void StartUpServer(string ServerPath, string ServerIP, int Port, Logging LoggingClasse, PlayList PlaylistHost)
         {
             Playlisthost = PlaylistHost;
@@ -51,12 +55,13 @@ namespace DorleZo.classes
         {
             System.Threading.Tasks.Task.Run(() =>
             {
+                TcpClient _caspserver = null;
                 try
                 {
                     string dataLine = "INFO" + Environment.NewLine;
 
 
-                    TcpClient _caspserver = new TcpClient("127.0.0.1", PlaylistHost.InitInst.GlobalServerPOrt);
+                    _caspserver = new TcpClient("127.0.0.1", PlaylistHost.InitInst.GlobalServerPOrt);
 
                     // Get a client stream for reading and writing.
                     NetworkStream stream = _caspserver.GetStream();
@@ -102,6 +107,7 @@ namespace DorleZo.classes
                 }
                 catch
                 {
+                    _caspserver?.Close();
                     PlaylistHost.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                     {
                         PlaylistHost.ServerIsOnline = false;
@@ -297,24 +303,28 @@ namespace DorleZo.classes
         {
             if (IsVideoServerOffline == false && isOffline == false)
             {
-                Task.Run(() =>
+                if (Delayer > 0)
                 {
-                    try
-                    {
+                    Task.Delay(Delayer * 1000).ContinueWith(t => RunServerCommand(command));
+                    return;
+                }
 
-                        if (Delayer > 0)
+                lock (CommandQueueLock)
+                {
+                    CommandQueue = CommandQueue.ContinueWith(t =>
+                    {
+                        try
                         {
-                            System.Threading.Thread.Sleep(Delayer * 1000);
+                            _CasparCG.Execute(command);
+
+                            System.Threading.Thread.Sleep(50);
                         }
-
-                        _CasparCG.Execute(command);
-
-                        System.Threading.Thread.Sleep(50);
-                    }
-                    catch
-                    {
-                    }
-                });
+                        catch
+                        {
+                            LoggingClass.CreteLogEntry("VIDEO SERVER ERROR", null, true, false);
+                        }
+                    });
+                }
             }
         }
 
