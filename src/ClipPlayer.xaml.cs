@@ -28,6 +28,7 @@ namespace DorleZo
         {
             InitializeComponent();
             errorbox.Visibility = Visibility.Collapsed;
+            this.Closed += delegate { MainTimer.Stop(); };
         }
         
         private void MainTimer_Tick(object sender, EventArgs e)
@@ -89,6 +90,7 @@ namespace DorleZo
             tcout.Content = dur.ToString("hh\\:mm\\:ss") + ":" + PlayItem.GetFrames(dur);
             mainmedia.Visibility = Visibility.Visible;
 
+            valueright = timeslider.Maximum;
             tcout.Tag = new double[] { marginleft, timeslider.Maximum };
             isavia = true;
         }

@@ -105,7 +105,7 @@ namespace DorleZo
         private static void RegisterForFileExtension(string extension, string applicationPath, String StartUpPaths)
         {
             var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Classes\" + extension);
-            key.CreateSubKey(@"shell\open\command").SetValue("", "\"" + applicationPath + "\"\" %1\"");
+            key.CreateSubKey(@"shell\open\command").SetValue("", "\"" + applicationPath + "\" \"%1\"");
             key.CreateSubKey(@"DefaultIcon").SetValue("", "\"" + StartUpPaths + "icon\\dorlezo_template_icon.ico\",0");
             key.Close();
             SHChangeNotify(0x8000000, 0x0000, IntPtr.Zero, IntPtr.Zero);
@@ -205,7 +205,7 @@ namespace DorleZo
                         {
                             string dd = Guid.NewGuid().ToString("N");
                             String logostring = "";
-                            foreach (bullet_logocg items in final.cglogopanel.Children)
+                            foreach (bullet_logocg items in EachMe.cglogopanel.Children)
                             {
                                 if (items.CurrentBulletMode == "logo")
                                 {
@@ -214,7 +214,7 @@ namespace DorleZo
                             }
 
                             String cgstring = "";
-                            foreach (bullet_logocg items in final.cglogopanel.Children)
+                            foreach (bullet_logocg items in EachMe.cglogopanel.Children)
                             {
                                 if (items.CurrentBulletMode == "cg")
                                 {
@@ -336,6 +336,10 @@ namespace DorleZo
                     else
                     {
                         MainPlaylist.ClearSelected(MainPlaylist.PrimaryPlaylist);
+                    }
+                    if (selectedkeyindex > MainPlaylist.PrimaryPlaylist.Children.Count)
+                    {
+                        selectedkeyindex = MainPlaylist.PrimaryPlaylist.Children.Count;
                     }
                     if (selectedkeyindex - 1 >= 0)
                     {

@@ -106,6 +106,7 @@ namespace DorleZo {
         public DispatcherTimer StartUpTimer = new DispatcherTimer();
         public DispatcherTimer CGTimer = new DispatcherTimer();
         public DispatcherTimer FixTimer = new DispatcherTimer();
+        DateTime FixLastTick;
         public DispatcherTimer CheckVideoServer = new DispatcherTimer();
 
         DispatcherTimer _resizeTimer = new DispatcherTimer() {
@@ -257,7 +258,9 @@ namespace DorleZo {
                     FailRate = 0;
 
 
-                    CloseMeNow();
+                    if (MSGBMODE == "videoservererror") {
+                        CloseMeNow();
+                    }
                 }
                 if (FailRate > 1) {
                     FailRate = 0;
@@ -300,10 +303,12 @@ namespace DorleZo {
         }
 
         private void FixTimer_Tick(object sender, EventArgs e) {
+            DateTime FixFrom = FixLastTick;
+            FixLastTick = DateTime.Now;
             try {
                 foreach (playlist_item FixItem in PrimaryPlaylist.Children) {
                     if (FixItem.isAvailable && FixItem.SourceFile == "Fix.plyevent") {
-                        if (FixItem.StartTime.ToString("yyyy-MM-dd HH:mm:ss") == DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss")) {
+                        if (FixItem.StartTime > FixFrom && FixItem.StartTime <= FixLastTick) {
                             TakeIt(FixItem);
                         }
                     }
@@ -591,6 +596,7 @@ namespace DorleZo {
 
                 IsPlaying = true;
 
+                FixLastTick = DateTime.Now;
                 FixTimer.Start();
                 CheckVideoServer.Start();
                 MainTimer.Start();
@@ -1086,7 +1092,7 @@ namespace DorleZo {
                         string[] EachString = CatList[2].ToString().Split(',');
 
                         foreach (string StringCat in EachString) {
-                            if (PLItem.SourceFile.ToLower().Contains(StringCat.ToLower())) {
+                            if (StringCat != "" && PLItem.SourceFile.ToLower().Contains(StringCat.ToLower())) {
                                 PLItem.SetCatLabel(CatList[0].ToString(), CatList[1].ToString());
                             }
                         }
@@ -1128,7 +1134,7 @@ namespace DorleZo {
                         string[] EachString = CatList[2].ToString().Split(',');
 
                         foreach (string StringCat in EachString) {
-                            if (PlayListItem.SourceFile.ToLower().Contains(StringCat.ToLower())) {
+                            if (StringCat != "" && PlayListItem.SourceFile.ToLower().Contains(StringCat.ToLower())) {
                                 PlayListItem.SetCatLabel(CatList[0].ToString(), CatList[1].ToString());
                             }
                         }
@@ -1185,7 +1191,7 @@ namespace DorleZo {
             string PythonLoad = PythonClass.LoadPlugin(CurrIt.SourceFile, "load", InitInst, CurrIt.PlugInsCommands);
 
             if (PythonLoad != "0") {
-                LoadPlyItems(PythonLoad, HoverIndexPut, PlayItems);
+                HoverIndexPut = LoadPlyItems(PythonLoad, HoverIndexPut, PlayItems);
 
                 if (IsFresh) {
                     IngestingProcess(0, true);
@@ -1233,7 +1239,7 @@ namespace DorleZo {
 
 
                 if (PythonLoad != "0" & loadinputs) {
-                    LoadPlyItems(PythonLoad, HoverIndexPut, PlayItems);
+                    HoverIndexPut = LoadPlyItems(PythonLoad, HoverIndexPut, PlayItems);
                 } else {
                     playlist_item PlayListItem = new playlist_item();
                     string GetRightID = PlayListItem.PlaylistItem_Create(SingleFile, this, null);
@@ -1243,7 +1249,6 @@ namespace DorleZo {
                         PrimaryPlaylist.Children.Insert(HoverIndexPut, PlayListItem);
                         HoverIndexPut++;
                     } else {
-                        HoverIndexPut++;
                         PrimaryPlaylist.Children.Add(PlayListItem);
                     }
 
@@ -1276,7 +1281,7 @@ namespace DorleZo {
         }
 
 
-        public void LoadPlyItems(string PythonLoad, int HoverIndexPut, ArrayList PlayItems) {
+        public int LoadPlyItems(string PythonLoad, int HoverIndexPut, ArrayList PlayItems) {
             if (!PythonLoad.Contains("#ERROR:")) {
                 string[] Splits = PythonLoad.Split(',');
 
@@ -1344,6 +1349,7 @@ namespace DorleZo {
                     PrimaryPlaylist.Children.Add(PlayListItem);
                 }
             }
+            return HoverIndexPut;
         }
 
 
@@ -1866,6 +1872,7 @@ namespace DorleZo {
 
         private void CheckCloseafterSafe_Tick(object sender, EventArgs e) {
             if (IsNotSafed == false) {
+                ((DispatcherTimer)sender).Stop();
                 ShutDownInfo();
             }
 
@@ -2020,15 +2027,15 @@ namespace DorleZo {
 
         private void AngleNow(Image mer) {
             RotateTransform xforml = new RotateTransform(-10);
-            xforml.CenterX = mer.ActualHeight / 2;
-            xforml.CenterY = mer.ActualWidth / 2;
+            xforml.CenterX = mer.ActualWidth / 2;
+            xforml.CenterY = mer.ActualHeight / 2;
             mer.RenderTransform = xforml;
         }
 
         private void AngleNowBack(Image mer) {
             RotateTransform xforml = new RotateTransform(0);
-            xforml.CenterX = mer.ActualHeight / 2;
-            xforml.CenterY = mer.ActualWidth / 2;
+            xforml.CenterX = mer.ActualWidth / 2;
+            xforml.CenterY = mer.ActualHeight / 2;
             mer.RenderTransform = xforml;
         }
         #endregion

@@ -59,8 +59,7 @@ namespace DorleZo
                                 }
                                 else
                                 {
-                                    MainPlayList.InsertPYFile(IndextoInsert, PItem.SourceFile, PluginObjects, true, false);
-                                    IndextoInsert++;
+                                    IndextoInsert = MainPlayList.InsertPYFile(IndextoInsert, PItem.SourceFile, PluginObjects, true, false);
                                 }
                                 MainPlayList.IngestingProcess(0, true);
                                 MainPlayList.DoIngestList(PluginObjects);

@@ -182,7 +182,7 @@ namespace DorleZo
                                     {
                                         TimeSpan inT =new TimeSpan(0,0,0,0,sin);
                                         TimeSpan outT= new TimeSpan(0,0,0,0,eou);
-                                        playlist_item newitm=  AddChapter(PlayListForm, theItem, theItem.filename.Text+" [" + j["tags"]["title"] + "]", inT, outT);
+                                        playlist_item newitm=  AddChapter(PlayListForm, theItem, theItem.filename.Text+" [" + (j.ContainsKey("tags") && j["tags"].ContainsKey("title") ? j["tags"]["title"] : j["id"]) + "]", inT, outT);
                                         PlayListForm.PrimaryPlaylist.Children.Insert(litem, newitm);
                                         litem++;
                                     }
@@ -192,6 +192,7 @@ namespace DorleZo
                         }
                     theItem = null;
  PlayListForm.PrimaryPlaylist.Children.RemoveAt(litem);
+                    Begin_CalculateList(AppStart, PlayListForm, MainClassExecuter, PlayBrainClass, InitClass);
                 }
                 catch (Exception e)
                 { System.Diagnostics.Trace.WriteLine(e.ToString()); }

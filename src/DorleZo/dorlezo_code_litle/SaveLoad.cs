@@ -40,7 +40,7 @@ namespace DorleZo.classes
                   
                 try
                 {
-                    PlayListForm.PrimaryPlaylist.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
+                    PlayListForm.PrimaryPlaylist.Dispatcher.Invoke(new Action(delegate
                     {
                         xmldoc.Load(filepath);
 
@@ -71,9 +71,15 @@ namespace DorleZo.classes
                             
                             playlist_load_list.Add(InitClass.LoadByString(ItemId, ItemIN, ItemOUT, ItemStartTime, ItemEndTime, ItemPlayState, ItemModulePlay, ItemOriginalDURATION, ItemTitle, ItemPath, PlayListForm, ItemLogo, ItemCG, ItemPlugIns, ItemCATSPLAYOUT));
                         }
+                    }), DispatcherPriority.Normal);
+                }
+                catch (Exception ex)
+                {
+                    PlayListForm.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
+                    {
+                        MessageBox.Show("The playlist could not be loaded completely!" + Environment.NewLine + filepath + Environment.NewLine + ex.Message, "DorleZo", MessageBoxButton.OK, MessageBoxImage.Error);
                     }));
                 }
-                catch { }
 
                
             
@@ -228,6 +234,14 @@ namespace DorleZo.classes
                     }
                     
                     PlayListForm.IsNotSafed = false;
+                }));
+            }
+            else
+            {
+                PlayListForm.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(delegate
+                {
+                    PlayListForm.NotificationSaveLoad.Visibility = Visibility.Collapsed;
+                    MessageBox.Show("The playlist could not be saved, the file is in use!" + Environment.NewLine + filepath, "DorleZo", MessageBoxButton.OK, MessageBoxImage.Error);
                 }));
             }
         }
