@@ -653,18 +653,18 @@ namespace DorleZo
                         string dorlezoversion = Dinfs[3].ToString();
                         try
                         {
-                            dorlezoversion = dorlezoversion.Replace(".", "");
+                            dorlezoversion = dorlezoversion.Trim();
                         }
                         catch
                         {
                             dorlezoversion = "0";
                         }
-                        int NeedVersion = 0;
-                        int CurrVers = 0;
+                        Version NeedVersion = null;
+                        Version CurrVers = null;
 
-                        string currVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString().Replace(".", "");
-                        bool NeedVersionBool = int.TryParse(currVersion, out NeedVersion);
-                        bool CurrVersBool = int.TryParse(dorlezoversion, out CurrVers);
+                        string currVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
+                        bool NeedVersionBool = Version.TryParse(currVersion, out NeedVersion);
+                        bool CurrVersBool = Version.TryParse(dorlezoversion, out CurrVers);
                         if (NeedVersionBool && CurrVersBool)
                         {
                             if (NeedVersion < CurrVers)
@@ -698,6 +698,10 @@ namespace DorleZo
                                 }
 
                             }
+                        }
+                        else
+                        {
+                            MessageBox.Show("This Plugin has no valid DORLEZO version header: " + Path.GetFileName(item), "DorleZo Plugin", MessageBoxButton.OK, MessageBoxImage.Information);
                         }
                     }
                 }
@@ -806,19 +810,19 @@ namespace DorleZo
                 String[] AllLines = System.IO.File.ReadAllLines(PlugInFile);
                 foreach (String Line in AllLines)
                 {
-                    if (Line.Contains("# VERSION"))
+                    if (Line.Contains("# VERSION") && Line.Contains(":"))
                     {
                         Version = Line.Split(':')[1].TrimStart(' ');
                     }
-                    if (Line.Contains("# CREATOR"))
+                    if (Line.Contains("# CREATOR") && Line.Contains(":"))
                     {
                         Creator = Line.Split(':')[1].TrimStart(' ');
                     }
-                    if (Line.Contains("# LICENSE"))
+                    if (Line.Contains("# LICENSE") && Line.Contains(":"))
                     {
                         License = Line.Split(':')[1].TrimStart(' ');
                     }
-                    if (Line.Contains("# DORLEZO"))
+                    if (Line.Contains("# DORLEZO") && Line.Contains(":"))
                     {
                         DorleZoV = Line.Split(':')[1].TrimStart(' ');
                     }

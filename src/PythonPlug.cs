@@ -24,6 +24,8 @@ namespace DorleZo.classes
                     PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
                     PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile;
                     PythonBHVPlugInProcess.Start();
+                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
+                    PythonBHVPlugInProcess.Close();
                 }
             });
         }
@@ -58,8 +60,9 @@ namespace DorleZo.classes
 
                     PythonBHVPlugInProcess.Close();
                 }
-                catch (System.Exception)
+                catch (System.Exception ex)
                 {
+                    cmdOutput = ex.Message;
                 }
             }
 
@@ -100,6 +103,8 @@ namespace DorleZo.classes
                     PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
                     PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand + atta;
                     PythonBHVPlugInProcess.Start();
+                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
+                    PythonBHVPlugInProcess.Close();
                 });
             }
         }
@@ -127,11 +132,17 @@ namespace DorleZo.classes
                     // IF THERE IS AN OUTPUT THEN THERE IS A GUI
                     string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
                     PythonBHVPlugInProcess.WaitForExit(30000);
+                    PythonBHVPlugInProcess.Close();
 
                     if (test != "") { return true; }
                     else { return false; }
                 }
-                else { return false; }
+                else
+                {
+                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
+                    PythonBHVPlugInProcess.Close();
+                    return false;
+                }
             }
             else { return false; }
         }
@@ -175,6 +186,7 @@ namespace DorleZo.classes
                     // IF THERE IS AN OUTPUT THEN THERE IS A GUI
                     string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
                     PythonBHVPlugInProcess.WaitForExit(30000);
+                    PythonBHVPlugInProcess.Close();
 
                     if (test != "") { return test; }
                     else { return "0"; }
@@ -183,12 +195,15 @@ namespace DorleZo.classes
                 {
                     string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
                     PythonBHVPlugInProcess.WaitForExit(3 * 1000);
+                    PythonBHVPlugInProcess.Close();
 
                     if (test != "") { return test; }
                     else { return "0"; }
                 }
                 else
                 {
+                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
+                    PythonBHVPlugInProcess.Close();
                     return "0";
                 }
             }

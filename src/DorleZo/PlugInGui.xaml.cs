@@ -121,8 +121,8 @@ namespace DorleZo
 
                     EmptyLeft = true;
                 }
-                item.option_value.Text = item.option_value.Text.Replace( "\\","\\\\");
-                CToSend = CToSend + item.option_value.Text + ";";
+                string OptionValue = item.option_value.Text.Replace( "\\","\\\\");
+                CToSend = CToSend + OptionValue + ";";
             }
 
             if (!EmptyLeft)

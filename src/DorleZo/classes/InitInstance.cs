@@ -460,6 +460,7 @@ namespace DorleZo.classes
             
             string output = p.StandardOutput.ReadToEnd();
             p.WaitForExit(30000);
+            p.Close();
             if (output != "")
             {
                 pythonfound = true;
@@ -511,6 +512,7 @@ namespace DorleZo.classes
 
         void myProcess_Exited(object sender, EventArgs e)
         {
+            ((Process)sender).Close();
             try
             {
                 ParentWindow1.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
