@@ -39,7 +39,7 @@ namespace DorleZo
             
         }
 
-        private void ChangeSlugger()
+        private void SeekToSlider()
         {
             mainmedia.Pause();
             int value = (int)timeslider.Value;
@@ -118,7 +118,7 @@ namespace DorleZo
                     timeslider.Value = timeslider.Value + (cf);
 
                 }
-                 ChangeSlugger();
+                 SeekToSlider();
             }
             if (e.Key == Key.Left)
             {
@@ -133,7 +133,7 @@ namespace DorleZo
 
                 }
 
-                ChangeSlugger();
+                SeekToSlider();
             }
             if (e.Key == Key.Space)
             {
@@ -210,7 +210,7 @@ namespace DorleZo
             {
                 if (!isplaying)
                 {
-                    ChangeSlugger();
+                    SeekToSlider();
                 }
             }
         }

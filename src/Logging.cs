@@ -35,7 +35,7 @@ namespace DorleZo.classes
         // Functions
         /************************************************************************/
 
-        public void CreteLogEntry(string action, playlist_item Motiv, bool SystemEvent = false, bool MasterError = false)
+        public void CreateLogEntry(string action, playlist_item Motiv, bool SystemEvent = false, bool MasterError = false)
         {
             // We dont log anything when its a Local Playlist
             if (!isOffline)
@@ -227,14 +227,14 @@ namespace DorleZo.classes
                         }
                         catch
                         {
-                            try { CreteLogEntry("MAIL SERVER ERROR", null, true, false); } catch { }
+                            try { CreateLogEntry("MAIL SERVER ERROR", null, true, false); } catch { }
                         }
                         smtp.Dispose();
                         message.Dispose();
                     }
                     catch
                     {
-                        try { CreteLogEntry("MAIL SERVER ERROR", null, true, false); } catch { }
+                        try { CreateLogEntry("MAIL SERVER ERROR", null, true, false); } catch { }
                     }
                 });
             }

@@ -41,7 +41,7 @@ namespace DorleZo.classes
                 // As we have identified the plugins we generate the new files return and update the playlist item in realtime
                 foreach (playlist_item item in PythonModules)
                 {
-                    int pos = MainPlaylist.GetIndexbItem(item);
+                    int pos = MainPlaylist.GetIndexByItem(item);
                     MainPlaylist.PrimaryPlaylist.Children.RemoveAt(pos);
                     MainPlaylist.InsertPYFileByGui(pos, item, UpdateIngest, false);
                 }
@@ -69,11 +69,11 @@ namespace DorleZo.classes
                 CheckFilesNow(MainPlaylist, PlayBrainClass);
                 isCalculatePlaylistBusy = false;
 
-                if (!isStartUp) { PutNoSafe(MainPlaylist); }
+                if (!isStartUp) { PutNotSaved(MainPlaylist); }
             }
         }
 
-        public void PutNoSafe(PlayList MainPlaylist)
+        public void PutNotSaved(PlayList MainPlaylist)
         {
             if (MainPlaylist.isOffline)
             {
@@ -83,7 +83,7 @@ namespace DorleZo.classes
             {
                 MainPlaylist.instancelab.Content = MainPlaylist.InitInst.InstanceName + @"*";
             }
-            MainPlaylist.IsNotSafed = true;
+            MainPlaylist.IsNotSaved = true;
         }
 
         public void CheckFilesNow(PlayList MainPlaylist, PlayBrain PlayBrainClass)
@@ -115,7 +115,7 @@ namespace DorleZo.classes
                             {
                                 error++;
                                 item.FileExist(false);
-                                Addarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexbItem(item).ToString());
+                                AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexByItem(item).ToString());
                             }
                             else
                             {
@@ -124,7 +124,7 @@ namespace DorleZo.classes
                                 {
                                     error++;
                                     item.FileExist(false);
-                                    Addarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexbItem(item).ToString());
+                                    AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexByItem(item).ToString());
                                 }
                             }
                         }
@@ -133,12 +133,12 @@ namespace DorleZo.classes
                             // Generate Python Error
                             error++;
                             item.FileExist(false);
-                            Addarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexbItem(item).ToString());
+                            AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexByItem(item).ToString());
                         }
 
                         if (!item.IsModuleError && item.SourceFile != @"GoTo.plyevent" && item.isModule)
                         {
-                            Addarker(item, MainPlaylist, lastItemPos.Y, @"#FF8000", MainPlaylist.GetIndexbItem(item).ToString());
+                            AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FF8000", MainPlaylist.GetIndexByItem(item).ToString());
                         }
                     }
                     else
@@ -148,7 +148,7 @@ namespace DorleZo.classes
                         {
                             error++;
                             item.FileExist(false);
-                            Addarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexbItem(item).ToString());
+                            AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FF00BB", MainPlaylist.GetIndexByItem(item).ToString());
                         }
                         else { item.FileExist(true); }
                         if (item.SourceFile.Contains(@"_EX"))
@@ -165,7 +165,7 @@ namespace DorleZo.classes
                                 {
                                     item.DoExpire();
                                     expired++;
-                                    Addarker(item, MainPlaylist, lastItemPos.Y, @"#FFAF00", MainPlaylist.GetIndexbItem(item).ToString());
+                                    AddMarker(item, MainPlaylist, lastItemPos.Y, @"#FFAF00", MainPlaylist.GetIndexByItem(item).ToString());
                                 }
                             } 
                         }
@@ -180,7 +180,7 @@ namespace DorleZo.classes
                     playlist_item lastItem = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[MainPlaylist.PrimaryPlaylist.Children.Count - 1];
                     Vector lastItemPos = VisualTreeHelper.GetOffset(lastItem);
 
-                    Addarker(PlayBrainClass.OnAirRow, MainPlaylist, lastItemPos.Y, @"#379757", MainPlaylist.GetIndexbItem(PlayBrainClass.OnAirRow).ToString());
+                    AddMarker(PlayBrainClass.OnAirRow, MainPlaylist, lastItemPos.Y, @"#379757", MainPlaylist.GetIndexByItem(PlayBrainClass.OnAirRow).ToString());
                 }
             }
             catch
@@ -189,7 +189,7 @@ namespace DorleZo.classes
             }
         }
 
-        private void Addarker(playlist_item item1, PlayList MainPlaylist, double maxheigh, string ColortoShow, string itemchild)
+        private void AddMarker(playlist_item item1, PlayList MainPlaylist, double maxheigh, string ColortoShow, string itemchild)
         {
             try
             {

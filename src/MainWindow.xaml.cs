@@ -140,7 +140,7 @@ namespace DorleZo
 
                 if (e.Key == System.Windows.Input.Key.MediaNextTrack)
                 {
-                    MainPlaylist.JumbNext();
+                    MainPlaylist.JumpNext();
                 }
 
                 if (e.Key == Key.MediaPreviousTrack)
@@ -171,13 +171,13 @@ namespace DorleZo
                     playlist_item final = MainPlaylist.GetSingleSelected();
                     if (final != null && iscut == true)
                     {
-                        int Indexer = MainPlaylist.GetIndexbItem(final);
+                        int Indexer = MainPlaylist.GetIndexByItem(final);
                         CopyDG.Reverse();
                         playlist_item lasti = final;
                         foreach (playlist_item item in CopyDG)
                         {
 
-                            if (MainPlaylist.GetIndexbItem(item) > -1 && MainPlaylist.GetIndexbItem(item) < Indexer)
+                            if (MainPlaylist.GetIndexByItem(item) > -1 && MainPlaylist.GetIndexByItem(item) < Indexer)
                             {
                                 Indexer--;
                             }
@@ -197,7 +197,7 @@ namespace DorleZo
                     }
                     if (final != null && iscut == false)
                     {
-                        int Indexer = MainPlaylist.GetIndexbItem(final);
+                        int Indexer = MainPlaylist.GetIndexByItem(final);
                         final.UnSelect();
                         CopyDG.Reverse();
                         playlist_item lasti = final;
@@ -289,7 +289,7 @@ namespace DorleZo
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
 
-            if (MainPlaylist.IsNotSafed == true)
+            if (MainPlaylist.IsNotSaved == true)
             {
                 MainPlaylist.SendMess("Exit without saving?", "The playlist is not saved! Do you really want to exit without saving?", "Save & Exit", "closewithoutsave");
                 e.Cancel = true;
@@ -358,7 +358,7 @@ namespace DorleZo
 
         private void jumpselectnext_Click(object sender, RoutedEventArgs e)
         {
-            MainPlaylist.JumbNext();
+            MainPlaylist.JumpNext();
         }
 
         private void stopplayout_Click(object sender, RoutedEventArgs e)

@@ -35,10 +35,10 @@ namespace DorleZo
                 }
 
                 // Seek into the position from the start:
-                int CurrentDBI = PlayListForm.GetIndexbItem(StartItem);
+                int CurrentDBI = PlayListForm.GetIndexByItem(StartItem);
                 foreach (playlist_item plist in PlayListForm.PrimaryPlaylist.Children)
                 {
-                    int DBI = PlayListForm.GetIndexbItem(plist);
+                    int DBI = PlayListForm.GetIndexByItem(plist);
                     if (DBI <= CurrentDBI) 
                     {
                         plist.Push("asrun");
@@ -48,7 +48,7 @@ namespace DorleZo
                 // Player can then play from here:
                 OnAirRow = StartItem;
                
-                CURRENT_UID = OnAirRow.UniqeID;
+                CURRENT_UID = OnAirRow.UniqueID;
                 OnAirRow.Push("onair");
 
                 TimeSpan TS = DateTime.Now.Subtract(OnAirRow.StartTime) + OnAirRow.TC_IN;
@@ -57,9 +57,9 @@ namespace DorleZo
                 PlayInstance.CGLayers.PlayLogoByID(PlayInstance, OnAirRow, VideoServerClass, "play");
 
 
-                PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
 
-                CurrentOnAirRowID = PlayListForm.GetIndexbItem(OnAirRow);
+                CurrentOnAirRowID = PlayListForm.GetIndexByItem(OnAirRow);
             }
             
 
@@ -77,18 +77,18 @@ namespace DorleZo
                         VideoServerClass.PlayPlaylistItem(false, CueRow.SourceFile, SeekToTime(CueRow.TC_IN, PlayInstance), false);
                         PlayInstance.CGLayers.PlayLogoByID(PlayInstance, CueRow, VideoServerClass, "cue");
 
-                        PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                        PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                     }
 
                     if (CueRow.isModule)
                     {
-                        PlayInstance.LoggingClass.CreteLogEntry("CUE", OnAirRow);
+                        PlayInstance.LoggingClass.CreateLogEntry("CUE", OnAirRow);
 
                         if (System.IO.Path.GetExtension(CueRow.SourceFile) == ".py")
                         {
                             PythonPlug.RunPlugin(CueRow.SourceFile, "cue", PlayInstance, CueRow.PlugInsCommands);
 
-                            PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                            PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                         }
 
                     }
@@ -117,19 +117,19 @@ namespace DorleZo
 
                                     VideoServerClass.PlayPlaylistItem(false, CueRow.SourceFile, SeekToTime(CueRow.TC_IN, PlayInstance), false);
                                     PlayInstance.CGLayers.PlayLogoByID(PlayInstance, CueRow, VideoServerClass, "cue");
-                                    PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                                    PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                                 }
 
                                 if (CueRow.isModule)
                                 {
-                                    PlayInstance.LoggingClass.CreteLogEntry("CUE", OnAirRow);
+                                    PlayInstance.LoggingClass.CreateLogEntry("CUE", OnAirRow);
 
                                     if (System.IO.Path.GetExtension(CueRow.SourceFile) == ".py")
                                     {
                                         PythonPlug.RunPlugin(CueRow.SourceFile, "cue", PlayInstance, CueRow.PlugInsCommands);
 
 
-                                        PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                                        PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                                     }
 
                                 }
@@ -158,27 +158,27 @@ namespace DorleZo
 
                             OnAirRow = CueRow;
                             OnAirRow.Push("onair");
-                            CURRENT_UID = OnAirRow.UniqeID;
+                            CURRENT_UID = OnAirRow.UniqueID;
 
                             if (!OnAirRow.isModule)
                             {
                                 VideoServerClass.PlayPlaylistItem(true, OnAirRow.SourceFile, SeekToTime(OnAirRow.TC_IN, PlayInstance), false);
                                 PlayInstance.CGLayers.PlayLogoByID(PlayInstance, OnAirRow, VideoServerClass, "play");
 
-                                PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                             }
  
                             if (OnAirRow.isModule)
                             {
                             
-                                PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
 
                                 if (System.IO.Path.GetExtension(OnAirRow.SourceFile) == ".py")
                                 {
                                     PythonPlug.RunPlugin(OnAirRow.SourceFile, "onair", PlayInstance, OnAirRow.PlugInsCommands);
 
 
-                                    PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                    PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                                 }
 
                             }
@@ -271,12 +271,12 @@ namespace DorleZo
             {
                 foreach (System.Collections.ArrayList sublist in MainCalcArray)
                 {
-                    string UniqeID = (string)sublist[0];
+                    string UniqueID = (string)sublist[0];
                     string SourceFile = (string)sublist[1];
                     DateTime StartTime = (DateTime)sublist[2];
                     DateTime EndTime = (DateTime)sublist[3];
 
-                    playlist_item item = GetElmByID(UniqeID, PlayListForm);
+                    playlist_item item = GetElmByID(UniqueID, PlayListForm);
 
 
                     if (!item.MustIngest)
@@ -297,19 +297,19 @@ namespace DorleZo
                                         VideoServerClass.PlayPlaylistItem(false, item.SourceFile, SeekToTime(CueRow.TC_IN, PlayInstance), false);
                                     
                                         PlayInstance.CGLayers.PlayLogoByID(PlayInstance, item, VideoServerClass, "cue");
-                                        PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                                        PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                                     }
 
                                     if (item.isModule)
                                     {
-                                        PlayInstance.LoggingClass.CreteLogEntry("CUE", OnAirRow);
+                                        PlayInstance.LoggingClass.CreateLogEntry("CUE", OnAirRow);
 
                                         if (System.IO.Path.GetExtension(item.SourceFile) == ".py")
                                         {
                                             PythonPlug.RunPlugin(item.SourceFile, "cue", PlayInstance, item.PlugInsCommands);
 
 
-                                            PlayInstance.LoggingClass.CreteLogEntry("CUE", CueRow);
+                                            PlayInstance.LoggingClass.CreateLogEntry("CUE", CueRow);
                                         }
 
                                     }
@@ -345,25 +345,25 @@ namespace DorleZo
                             {
                                 OnAirRow = item;
                                 item.Push("onair");
-                                CURRENT_UID = OnAirRow.UniqeID;
+                                CURRENT_UID = OnAirRow.UniqueID;
                                 if (!item.isModule)
                                 {
                                     VideoServerClass.PlayPlaylistItem(true, item.SourceFile, SeekToTime(item.TC_IN, PlayInstance), false);
                                     PlayInstance.CGLayers.PlayLogoByID(PlayInstance, item, VideoServerClass ,"play");
 
-                                    PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                    PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                                 }
 
                                 if (item.isModule)
                                 {
-                                    PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                    PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
 
                                     if (System.IO.Path.GetExtension(item.SourceFile) == ".py")
                                     {
                                         PythonPlug.RunPlugin(item.SourceFile, "onair", PlayInstance, item.PlugInsCommands);
 
 
-                                        PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                                        PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                                     }
 
                                 }
@@ -445,17 +445,17 @@ namespace DorleZo
                     //timers empty onair element:
                     if (OnAirRow != null)
                     {
-                        int PrimaryIndex = PlayListForm.GetIndexbItem(OnAirRow);
+                        int PrimaryIndex = PlayListForm.GetIndexByItem(OnAirRow);
                         foreach (playlist_item HowListItem in PlayListForm.PrimaryPlaylist.Children)
                         {
                             HowListItem.Push("");
 
-                            if (PlayListForm.GetIndexbItem(HowListItem) < PrimaryIndex)
+                            if (PlayListForm.GetIndexByItem(HowListItem) < PrimaryIndex)
                             {
                                 HowListItem.Push("asrun");
 
                             }
-                            if (PlayListForm.GetIndexbItem(HowListItem) == PrimaryIndex)
+                            if (PlayListForm.GetIndexByItem(HowListItem) == PrimaryIndex)
                             {
                                 HowListItem.Push("onair");
 
@@ -467,7 +467,7 @@ namespace DorleZo
                         if (System.IO.Path.GetExtension(OnAirRow.SourceFile) == ".py")
                         {
                             PythonPlug.RunPlugin(OnAirRow.SourceFile, "onair", PlayInstance, OnAirRow.PlugInsCommands);
-                            PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                            PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                         }else{
                             
 
@@ -479,7 +479,7 @@ namespace DorleZo
 
 
 
-                            PlayInstance.LoggingClass.CreteLogEntry("ONAIR", OnAirRow);
+                            PlayInstance.LoggingClass.CreateLogEntry("ONAIR", OnAirRow);
                         }
 
                     
@@ -555,7 +555,7 @@ namespace DorleZo
 
             foreach (playlist_item plist in PlayListForm.PrimaryPlaylist.Children)
             {
-                if (plist.UniqeID == id)
+                if (plist.UniqueID == id)
                 {
                     return plist;
                 }

@@ -19,7 +19,7 @@ namespace DorleZo
 {
     class IngestClips
     {
-        void LoadPlytFilesintoUniqID(ArrayList PlytInserter)
+        void LoadPlytFilesIntoUniqueID(ArrayList PlytInserter)
         {
             ArrayList childrentoRemove = new ArrayList();
             ArrayList removeUniqids = new ArrayList();
@@ -28,7 +28,7 @@ namespace DorleZo
             foreach(string[] ll in PlytInserter)
             {
                 removeUniqids.Add(ll[0]);
-                int IndextoInsert = GetIndexbyUniqid(ll[0]);
+                int IndextoInsert = GetIndexByUniqueID(ll[0]);
                 if (IndextoInsert != -1)
                 {
                     ArrayList testLIST = IngestPlyt(ll[1]);
@@ -79,7 +79,7 @@ namespace DorleZo
             {
                 foreach(string uniqid in removeUniqids)
                 {
-                    if(uniqid == AChild.UniqeID)
+                    if(uniqid == AChild.UniqueID)
                     {
                         childrentoRemove.Add(AChild);
                     }
@@ -92,14 +92,14 @@ namespace DorleZo
             }
         }
 
-        int GetIndexbyUniqid(string UniqeID)
+        int GetIndexByUniqueID(string UniqueID)
         {
             int index = -1;
             foreach(playlist_item PIy in MainPlayList.PrimaryPlaylist.Children)
             {
-                if (PIy.UniqeID == UniqeID)
+                if (PIy.UniqueID == UniqueID)
                 {
-                    index = MainPlayList.GetIndexbItem(PIy);
+                    index = MainPlayList.GetIndexByItem(PIy);
                 }
             }
             return index;
@@ -254,14 +254,14 @@ namespace DorleZo
             string Chap = (string)myPackager[3];
             foreach (playlist_item thisitem in MainPlayList.PrimaryPlaylist.Children)
             {
-                if (thisitem.UniqeID == uniqid)
+                if (thisitem.UniqueID == uniqid)
                 {
                     if (Path.GetExtension(thisitem.SourceFile) != ".py")
                     {
                         if (Path.GetExtension(thisitem.SourceFile) == ".plyt")
                         {
                             string[] plyy = new string[2];
-                            plyy[0] = thisitem.UniqeID;
+                            plyy[0] = thisitem.UniqueID;
                             plyy[1] = thisitem.SourceFile;
                             PlyInserter.Add(plyy);
                         }
@@ -283,9 +283,9 @@ namespace DorleZo
                     }
                 }
             }
-            LoadPlytFilesintoUniqID(PlyInserter);
+            LoadPlytFilesIntoUniqueID(PlyInserter);
             MainPlayList.IngestingProcess(IngestFile2 + 1, true);
-            MainPlayList.DoUnSafe();
+            MainPlayList.DoUnsaved();
             if (IngestFile2 % 5 == 0)
             {
                 MainPlayList.BeginCalculate();
@@ -322,7 +322,7 @@ namespace DorleZo
 
             foreach (XmlNode x in n)
             {
-                string new_ply_uniqeid = Guid.NewGuid().ToString("N");
+                string new_ply_uniqueid = Guid.NewGuid().ToString("N");
                 string st = x.Attributes["ply_start"].Value;
                 string et = x.Attributes["ply_end"].Value;
                 string t = x.Attributes["ply_title"].Value;
@@ -341,7 +341,7 @@ namespace DorleZo
                 {
                     cats = x.Attributes["ply_cats"].Value;
                 }
-                OutputArray.Add(MainPlayList.InitInst.LoadByString(new_ply_uniqeid, it, ot, st, et, ps, md, oduration, t, fp, MainPlayList, lg, cg, plugins, cats));
+                OutputArray.Add(MainPlayList.InitInst.LoadByString(new_ply_uniqueid, it, ot, st, et, ps, md, oduration, t, fp, MainPlayList, lg, cg, plugins, cats));
             }
             return OutputArray;
         }

@@ -70,7 +70,7 @@ namespace DorleZo {
 
         public string PlayListFile = "";
 
-        public bool IsNotSafed = false;
+        public bool IsNotSaved = false;
 
         public bool IsPlaying = false;
         public bool IsPlayingStartUp = false;
@@ -85,7 +85,7 @@ namespace DorleZo {
 
         public ArrayList DropDG = new ArrayList();
 
-        public ArrayList DropFromExloprer = new ArrayList();
+        public ArrayList DropFromExplorer = new ArrayList();
 
 
 
@@ -119,8 +119,8 @@ namespace DorleZo {
             InitializeComponent();
         }
 
-        public void DoUnSafe() {
-            DorleZoHandlers.PutNoSafe(this);
+        public void DoUnsaved() {
+            DorleZoHandlers.PutNotSaved(this);
         }
 
         private void UpdateCurrentTime() {
@@ -227,7 +227,7 @@ namespace DorleZo {
                 }
 
 
-                InitInst.LoggingClass.CreteLogEntry("STARTUP", null, true, false);
+                InitInst.LoggingClass.CreateLogEntry("STARTUP", null, true, false);
 
 
                 LoadPlaylist();
@@ -265,7 +265,7 @@ namespace DorleZo {
                 if (FailRate > 1) {
                     FailRate = 0;
 
-                    InitInst.LoggingClass.CreteLogEntry("VIDEO SERVER DOWN", null, true, true);
+                    InitInst.LoggingClass.CreateLogEntry("VIDEO SERVER DOWN", null, true, true);
 
 
                     SendMess("VideoServer Error", "The video server (CasparCG) is not responding. Do you want to Restart DorleZo?", "", "videoservererror");
@@ -468,10 +468,10 @@ namespace DorleZo {
                 } else {
                     if (InitInst.EmergencyPlaylist != "") {
                         if (File.Exists(InitInst.EmergencyPlaylist)) {
-                            DropFromExloprer.Clear();
-                            DropFromExloprer.Add(InitInst.EmergencyPlaylist);
+                            DropFromExplorer.Clear();
+                            DropFromExplorer.Add(InitInst.EmergencyPlaylist);
                             AddOrInsertToPlaylist(-1);
-                            InitInst.LoggingClass.CreteLogEntry("EMERGENCY PLAYLIST LOADED", null, true, true);
+                            InitInst.LoggingClass.CreateLogEntry("EMERGENCY PLAYLIST LOADED", null, true, true);
 
                         }
                     }
@@ -667,7 +667,7 @@ namespace DorleZo {
 
                 BeginCalculate();
                 if (LogEvent) {
-                    InitInst.LoggingClass.CreteLogEntry("PLAYLIST STOP", null, true, true);
+                    InitInst.LoggingClass.CreateLogEntry("PLAYLIST STOP", null, true, true);
                 }
 
             }
@@ -678,7 +678,7 @@ namespace DorleZo {
         public void PlayListHost_DragEnter(object sender, System.Windows.DragEventArgs e) {
 
             if (e.Data.GetDataPresent(DataFormats.FileDrop)) {
-                DropFromExloprer.Clear();
+                DropFromExplorer.Clear();
                 string[] FileList = (string[])e.Data.GetData("FileDrop", false);
                 foreach (string FilePath in FileList) {
                     FileAttributes attr = File.GetAttributes(FilePath);
@@ -687,10 +687,10 @@ namespace DorleZo {
                         string[] items = Directory.GetFiles(FilePath);
 
                         foreach (string it in items) {
-                            DropFromExloprer.Add(it);
+                            DropFromExplorer.Add(it);
                         }
                     } else {
-                        DropFromExloprer.Add(FilePath);
+                        DropFromExplorer.Add(FilePath);
                     }
 
 
@@ -718,7 +718,7 @@ namespace DorleZo {
         public void PlayItem_DragOver(object sender, System.Windows.DragEventArgs e) {
             playlist_item SendingItem = e.Source as playlist_item;
             if (SendingItem.isAvailable) {
-                HoverIndex = GetIndexbItem(SendingItem);
+                HoverIndex = GetIndexByItem(SendingItem);
                 SendingItem.HoverOn();
             } else {
                 HoverIndex = -1;
@@ -751,7 +751,7 @@ namespace DorleZo {
 
 
 
-        public int GetIndexbItem(playlist_item item) {
+        public int GetIndexByItem(playlist_item item) {
             try {
                 if (item != null) {
                     StackPanel p = (StackPanel)item.Parent;
@@ -852,14 +852,14 @@ namespace DorleZo {
                     ClearSelected(PrimaryPlaylist);
                     HoverIt.Select();
 
-                    LastIndex = GetIndexbItem(HoverIt);
+                    LastIndex = GetIndexByItem(HoverIt);
                 }
 
             }
 
             if (e.ChangedButton == MouseButton.Left) {
                 playlist_item SendingItem = (playlist_item)sender;
-                int SenderIndex = GetIndexbItem(SendingItem);
+                int SenderIndex = GetIndexByItem(SendingItem);
                 if (isdrop && LastIndex != SenderIndex && SendingItem.isAvailable) {
                     isdrop = false;
 
@@ -956,7 +956,7 @@ namespace DorleZo {
 
                         PlugInGuiWindow.isOffline = isOffline;
                         PlugInGuiWindow.SourceFile = PlItem.SourceFile;
-                        PlugInGuiWindow.currentIndex = GetIndexbItem(PlItem);
+                        PlugInGuiWindow.currentIndex = GetIndexByItem(PlItem);
                         PlugInGuiWindow.CurrentItem = PlItem;
                         PlugInGuiWindow.loadmer = PlItem.PlugInsCommands;
                         PlugInGuiWindow.Initer = InitInst;
@@ -1008,7 +1008,7 @@ namespace DorleZo {
                     CTRL_DOWN = true;
                 }
                 if (Keyboard.IsKeyDown(Key.LeftShift) || Keyboard.IsKeyDown(Key.RightShift)) {
-                    SenderIndex = GetIndexbItem(FocusItem);
+                    SenderIndex = GetIndexByItem(FocusItem);
                     SHIFT_DOWN = true;
                 }
 
@@ -1031,7 +1031,7 @@ namespace DorleZo {
                         FocusItem.Select();
                     }
                 } else {
-                    LastIndex = GetIndexbItem(FocusItem);
+                    LastIndex = GetIndexByItem(FocusItem);
 
 
 
@@ -1073,7 +1073,7 @@ namespace DorleZo {
 
 
         public void SetSelectedIndex(playlist_item item) {
-            ParentWindow.selectedkeyindex = GetIndexbItem(item);
+            ParentWindow.selectedkeyindex = GetIndexByItem(item);
         }
 
         public void ClearSelected(StackPanel PrimaryPlaylist) {
@@ -1118,11 +1118,11 @@ namespace DorleZo {
         private void AddOrInsertToPlaylist(int HoverIndexPut) {
             Random_Noticifaion.Visibility = Visibility.Collapsed;
             if (Keyboard.IsKeyDown(Key.LeftShift)) {
-                DropFromExloprer = ShuffleArrayList(DropFromExloprer); // re-order randomly
+                DropFromExplorer = ShuffleArrayList(DropFromExplorer); // re-order randomly
             }
 
             ArrayList ToIngst = new ArrayList();
-            foreach (string FilePath in DropFromExloprer) {
+            foreach (string FilePath in DropFromExplorer) {
 
                 if (Path.GetExtension(FilePath) == ".py") {
                     HoverIndexPut = InsertPYFile(HoverIndexPut, FilePath, ToIngst, true, true);
@@ -1375,7 +1375,7 @@ namespace DorleZo {
         public void LoadByGui(playlist_item item, bool isfresh) {
             ArrayList PlayItems = new ArrayList();
 
-            InsertPYFileByGui(GetIndexbItem(item), item, PlayItems, isfresh);
+            InsertPYFileByGui(GetIndexByItem(item), item, PlayItems, isfresh);
         }
 
 
@@ -1446,7 +1446,7 @@ namespace DorleZo {
         public void LoadPlaylist() {
             if (!isOffline) {
                 if (AppStart) {
-                    InitInst.LoggingClass.CreteLogEntry("PLAYLIST LOADED", null, true, false);
+                    InitInst.LoggingClass.CreateLogEntry("PLAYLIST LOADED", null, true, false);
                 }
 
 
@@ -1518,10 +1518,10 @@ namespace DorleZo {
         private void takeselection_Click(object sender, RoutedEventArgs e) {
             TakeIt(null);
         }
-        public void JumbBack() {
+        public void JumpBack() {
             if (isOffline == false) {
                 if (PlayBrainClass.OnAirRow != null && IsPlaying) {
-                    int Index = GetIndexbItem(PlayBrainClass.OnAirRow);
+                    int Index = GetIndexByItem(PlayBrainClass.OnAirRow);
                     if (Index > 0) {
                         playlist_item PrevIndex = (playlist_item)PrimaryPlaylist.Children[Index - 1];
                         TakeIt(PrevIndex);
@@ -1531,10 +1531,10 @@ namespace DorleZo {
         }
 
 
-        public void JumbNext() {
+        public void JumpNext() {
             if (isOffline == false) {
                 if (PlayBrainClass.OnAirRow != null && IsPlaying) {
-                    int Index = GetIndexbItem(PlayBrainClass.OnAirRow);
+                    int Index = GetIndexByItem(PlayBrainClass.OnAirRow);
                     if (Index < PrimaryPlaylist.Children.Count) {
                         PlayBrainClass.OnAirRow.TC_OUT = PlayBrainClass.OnAirRow.TC_OUT - PublicDownTime + new TimeSpan(0, 0, InitInst.GlobalCue);
                         BeginCalculate();
@@ -1563,7 +1563,7 @@ namespace DorleZo {
                 if (FindOne != null) {
                     StopPlayer(false);
 
-                    int GetIndex = GetIndexbItem(FindOne);
+                    int GetIndex = GetIndexByItem(FindOne);
 
                     InitInst.CGLayers.CurrentLogos = new ArrayList();
                     FindOne.SetStartTime(DateTime.Now.AddSeconds(0));
@@ -1577,7 +1577,7 @@ namespace DorleZo {
                             PLItem.Push("");
                         }
 
-                        if (GetIndexbItem(PLItem) < GetIndex) {
+                        if (GetIndexByItem(PLItem) < GetIndex) {
                             PLItem.Push("asrun");
                         }
                     }
@@ -1600,14 +1600,14 @@ namespace DorleZo {
         }
 
         private void jumbnext_Click(object sender, RoutedEventArgs e) {
-            JumbNext();
+            JumpNext();
         }
         public playlist_item GetSingleSelected() {
-            ArrayList GetSelectecItems = GetSelected();
+            ArrayList GetSelectedItems = GetSelected();
 
             playlist_item GetFirst = null;
-            if (GetSelectecItems.Count > 0) {
-                GetFirst = (playlist_item)GetSelectecItems[0];
+            if (GetSelectedItems.Count > 0) {
+                GetFirst = (playlist_item)GetSelectedItems[0];
             }
             return GetFirst;
         }
@@ -1650,7 +1650,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
 
                     PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Fix.plyevent", this, AddModulme(SelectedIndex, "Fix")));
@@ -1664,7 +1664,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
 
                     playlist_item FixIt = new playlist_item();
 
@@ -1682,7 +1682,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
                     PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Comment.plyevent", this, AddModulme(SelectedIndex, "Comment")));
 
@@ -1696,7 +1696,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
 
 
@@ -1712,7 +1712,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
 
 
@@ -1728,7 +1728,7 @@ namespace DorleZo {
             playlist_item SelectedIndex = GetSingleSelected();
             if (SelectedIndex != null) {
                 if (SelectedIndex.isAvailable) {
-                    int SelectedIndexIt = GetIndexbItem(SelectedIndex);
+                    int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
                     PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Stop.plyevent", this, AddModulme(SelectedIndex, "STOP")));
 
@@ -1770,7 +1770,7 @@ namespace DorleZo {
                 AppStart = true;
                 StartUpTimer.Start();
             }
-            if (MSGBMODE == "pluginchaned") {
+            if (MSGBMODE == "pluginchanged") {
 
                 FadeElement(false);
                 InitInst.LoadMainFile();
@@ -1781,7 +1781,7 @@ namespace DorleZo {
             if (MSGBMODE == "closewithoutsave") {
 
 
-                IsNotSafed = true;
+                IsNotSaved = true;
                 ShutDownInfo();
 
             }
@@ -1798,13 +1798,13 @@ namespace DorleZo {
         }
 
         public void CloseMeNow() {
-            if (MSGBMODE == "closewithoutsave" || MSGBMODE == "filechanges" || MSGBMODE == "pluginchaned" || MSGBMODE == "videoservererror") {
+            if (MSGBMODE == "closewithoutsave" || MSGBMODE == "filechanges" || MSGBMODE == "pluginchanged" || MSGBMODE == "videoservererror") {
                 FadeElement(false);
             }
         }
 
         public void ShutDownInfo() {
-            InitInst.LoggingClass.CreteLogEntry("SHUTDOWN", null, true, true);
+            InitInst.LoggingClass.CreateLogEntry("SHUTDOWN", null, true, true);
             ThreadStart ts = () => { Dispatcher.BeginInvoke(new Action(() => { Thread.Sleep(500); Application.Current.Shutdown(); })); };
             Thread delaythread = new Thread(ts);
             delaythread.Start();
@@ -1857,10 +1857,10 @@ namespace DorleZo {
                 NewMessageBoxContent.Text = "Please wait...";
                 NewMessageBoxContent.Margin = new Thickness(40, 60, 40, 40);
 
-                DispatcherTimer CheckCloseafterSafe = new DispatcherTimer();
-                CheckCloseafterSafe.Tick += new EventHandler(CheckCloseafterSafe_Tick);
-                CheckCloseafterSafe.Interval = new TimeSpan(0, 0, 0, 0, 500);
-                CheckCloseafterSafe.Start();
+                DispatcherTimer CheckCloseAfterSave = new DispatcherTimer();
+                CheckCloseAfterSave.Tick += new EventHandler(CheckCloseafterSafe_Tick);
+                CheckCloseAfterSave.Interval = new TimeSpan(0, 0, 0, 0, 500);
+                CheckCloseAfterSave.Start();
                 SavePlaylist();
             }
 
@@ -1871,7 +1871,7 @@ namespace DorleZo {
         }
 
         private void CheckCloseafterSafe_Tick(object sender, EventArgs e) {
-            if (IsNotSafed == false) {
+            if (IsNotSaved == false) {
                 ((DispatcherTimer)sender).Stop();
                 ShutDownInfo();
             }
@@ -2009,7 +2009,7 @@ namespace DorleZo {
         }
 
         private void jumpbutton_MouseUp(object sender, MouseButtonEventArgs e) {
-            JumbNext();
+            JumpNext();
         }
 
 

@@ -73,14 +73,14 @@ namespace DorleZo
         {
             if (e.Key == System.Windows.Input.Key.Return)
             {
-                this.CheckanClick();
+                this.CheckAndApply();
             }
         }
         private void presscancel_Click(object sender, RoutedEventArgs e)
         {
-            ClosecANCEL();
+            CloseCancel();
         }
-        private void ClosecANCEL()
+        private void CloseCancel()
         {
 
             bool EmptyLeft = false;
@@ -94,7 +94,7 @@ namespace DorleZo
             }
             if (EmptyLeft)
             {
-                PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexbItem(CurrentItem));
+                PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexByItem(CurrentItem));
             }
             this.Close();
         }
@@ -102,13 +102,13 @@ namespace DorleZo
         private void pressok_Click(object sender, RoutedEventArgs e)
         {
 
-            CheckanClick();
+            CheckAndApply();
 
 
         }
 
 
-        public void CheckanClick()
+        public void CheckAndApply()
         {
 
             ArrayList allpluginsettings = new ArrayList();
@@ -140,7 +140,7 @@ namespace DorleZo
 
                         PlayLister.LoadByGui(CurrentItem, true);
 
-                        PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexbItem(CurrentItem));
+                        PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexByItem(CurrentItem));
 
                     }
                     else {

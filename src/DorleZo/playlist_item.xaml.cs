@@ -37,7 +37,7 @@ namespace DorleZo
         public Boolean isexpire = false;
 
         public Boolean isAvailable = true;
-        public string UniqeID = "";
+        public string UniqueID = "";
         public DateTime StartTime;
         public DateTime EndTime;
         public bool MustIngest;
@@ -134,7 +134,7 @@ namespace DorleZo
             {
                 SetSourceFile(ImportedFile, "");
                 MustIngest = true;
-                UniqeID = System.Guid.NewGuid().ToString("N") ?? "";
+                UniqueID = System.Guid.NewGuid().ToString("N") ?? "";
                 TC_IN = new TimeSpan(0);
                 TC_OUT = new TimeSpan(0);
                 if (SourceFile != "Error.plyevent")
@@ -158,7 +158,7 @@ namespace DorleZo
                 alertwait.Visibility = Visibility.Visible;
                 HoverOff();
                 this.ToolTip = SourceFile;
-                return UniqeID;
+                return UniqueID;
             }
             else
             {
@@ -196,15 +196,15 @@ namespace DorleZo
                 {
                     PlugInsCommands = "";
                 }
-                SetPluginCustommer();
+                ShowPluginCommands();
 
                 MustIngest = false;
 
-                UniqeID = (string)LoadTemplate[0];
+                UniqueID = (string)LoadTemplate[0];
 
-                if (UniqeID == "")
+                if (UniqueID == "")
                 {
-                    UniqeID = System.Guid.NewGuid().ToString("N") ?? "";
+                    UniqueID = System.Guid.NewGuid().ToString("N") ?? "";
                 }
 
               
@@ -258,7 +258,7 @@ namespace DorleZo
             }
         }
 
-        public void SetPluginCustommer()
+        public void ShowPluginCommands()
         {
             if (PlugInsCommands != "")
             {

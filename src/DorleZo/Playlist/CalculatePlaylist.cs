@@ -23,13 +23,13 @@ namespace DorleZo
                 {
 
                     ArrayList lst = new ArrayList();
-                    lst.Add(p.UniqeID);
+                    lst.Add(p.UniqueID);
                     lst.Add(p.filename.Text);
                     lst.Add(p.StartTime);
                     lst.Add(p.EndTime);
                     MainCalcArray.Add(lst);
 
-                    p.SetPluginCustommer();
+                    p.ShowPluginCommands();
                 }
             }
             else
@@ -79,19 +79,19 @@ namespace DorleZo
                     {
                         if (i.HasMediaChapter != "")
                         {
-                            alx.Add(PlayListForm.GetIndexbItem(i));
+                            alx.Add(PlayListForm.GetIndexByItem(i));
                         }
-                        i.SetPluginCustommer();
+                        i.ShowPluginCommands();
 
                         int startat = 0;
                         if (PlayBrainClass.OnAirRow != null)
                         {
-                            startat = PlayListForm.GetIndexbItem(PlayBrainClass.OnAirRow);
+                            startat = PlayListForm.GetIndexByItem(PlayBrainClass.OnAirRow);
                         }
-                        else { if (PlayBrainClass.CueRow != null) { startat = PlayListForm.GetIndexbItem(PlayBrainClass.CueRow); } }
+                        else { if (PlayBrainClass.CueRow != null) { startat = PlayListForm.GetIndexByItem(PlayBrainClass.CueRow); } }
                         if (i.CurrentState == "ASRUN")
                         {
-                            if (PlayListForm.GetIndexbItem(i) > startat)
+                            if (PlayListForm.GetIndexByItem(i) > startat)
                             {
                                 i.Push();
                             }
@@ -126,7 +126,7 @@ namespace DorleZo
 
 
                             ArrayList lst = new ArrayList();
-                            lst.Add(i.UniqeID);
+                            lst.Add(i.UniqueID);
                             lst.Add(i.filename.Text);
                             lst.Add(i.StartTime);
                             lst.Add(i.EndTime);
@@ -143,7 +143,7 @@ namespace DorleZo
                         else { i.daychange.Visibility = System.Windows.Visibility.Hidden; }
                     }
                 }
-                PlayListForm.DoUnSafe();
+                PlayListForm.DoUnsaved();
             }
 
             if (PlayListForm.PrimaryPlaylist.Children.Count > 0)
@@ -238,7 +238,7 @@ namespace DorleZo
                 {
 
                     ArrayList lst = new ArrayList();
-                    lst.Add(p.UniqeID);
+                    lst.Add(p.UniqueID);
                     lst.Add(p.filename.Text);
                     lst.Add(p.StartTime);
                     lst.Add(p.EndTime);
@@ -293,12 +293,12 @@ namespace DorleZo
                         int startat = 0;
                         if (PlayBrainClass.OnAirRow != null)
                         {
-                            startat = PlayListForm.GetIndexbItem(PlayBrainClass.OnAirRow);
+                            startat = PlayListForm.GetIndexByItem(PlayBrainClass.OnAirRow);
                         }
-                        else { if (PlayBrainClass.CueRow != null) { startat = PlayListForm.GetIndexbItem(PlayBrainClass.CueRow); } }
+                        else { if (PlayBrainClass.CueRow != null) { startat = PlayListForm.GetIndexByItem(PlayBrainClass.CueRow); } }
                         if (i.CurrentState == "ASRUN")
                         {
-                            if (PlayListForm.GetIndexbItem(i) > startat)
+                            if (PlayListForm.GetIndexByItem(i) > startat)
                             {
                                 i.Push();
                             }
@@ -333,7 +333,7 @@ namespace DorleZo
 
 
                             ArrayList lst = new ArrayList();
-                            lst.Add(i.UniqeID);
+                            lst.Add(i.UniqueID);
                             lst.Add(i.filename.Text);
                             lst.Add(i.StartTime);
                             lst.Add(i.EndTime);

@@ -124,7 +124,7 @@ namespace DorleZo.classes
                 foreach (Dictionary<string, string> item in logosArray)
                 {
 
-                    bool shouldit = ShoudLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
+                    bool shouldit = ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
                     if (shouldit)
                     {
                         tmpArray = item;
@@ -151,7 +151,7 @@ namespace DorleZo.classes
                 foreach (Dictionary<string, string> item in cgArray)
                 {
 
-                    bool shouldit = ShoudLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
+                    bool shouldit = ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
                     if (shouldit)
                     {
                         tmpArray = item;
@@ -182,7 +182,7 @@ namespace DorleZo.classes
             
        
 
-            private bool ShoudLogoOn(string SourceFile, string AutoOn, string AutoOff) {
+            private bool ShouldLogoOn(string SourceFile, string AutoOn, string AutoOff) {
             //onauto
             bool ff = false;
             if (FoundInString(SourceFile, AutoOn) || AutoOn == "*")

@@ -28,7 +28,7 @@ namespace DorleZo.classes
         public int GlobalCue = 3;
         public int GlobalFramesinterlaced = 25;
         public int GlobalTotalFrames = 50;
-        public bool IsCaspacrOffline = false;
+        public bool IsCasparOffline = false;
         public string InstanceName = "";
         public string MailAlert = "0";
         public string UseMySql = "0";
@@ -40,7 +40,7 @@ namespace DorleZo.classes
         public string EmergencyPlaylist = "";
         public string PlayChannel = "1";
         public string ChapterSupport = "0";
-        public int GlobalServerPOrt = 0;
+        public int GlobalServerPort = 0;
         public ArrayList LogoArray;
         public ArrayList Cats;
         public ArrayList CGArray;
@@ -517,7 +517,7 @@ namespace DorleZo.classes
             {
                 ParentWindow1.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    ParentWindow1.MainPlaylist.SendMess("Plugin changed!", "The plugin was changed. Do you want to reload the plugin to make it available in DorleZo?", "", "pluginchaned");
+                    ParentWindow1.MainPlaylist.SendMess("Plugin changed!", "The plugin was changed. Do you want to reload the plugin to make it available in DorleZo?", "", "pluginchanged");
                 }));
             } catch { }
         }
@@ -531,7 +531,7 @@ namespace DorleZo.classes
             if (fitem != null)
             {
                 ButtonStartTime = fitem.StartTime.ToString();
-                selindex = ParentWindow1.MainPlaylist.GetIndexbItem(fitem);
+                selindex = ParentWindow1.MainPlaylist.GetIndexByItem(fitem);
             }
             ArrayList meta = new ArrayList();
             meta.Add("");
@@ -573,7 +573,7 @@ namespace DorleZo.classes
                 {
                     ite = ite.PlaylistItem_Create(obj.Tag.ToString(), ParentWindow1.MainPlaylist, meta);
                     ParentWindow1.MainPlaylist.PrimaryPlaylist.Children.Add(ite);
-                    string[] uiditm = new string[2] { ite.UniqeID, ite.SourceFile };
+                    string[] uiditm = new string[2] { ite.UniqueID, ite.SourceFile };
                     uids.Add(uiditm);
                 }
             }
@@ -673,7 +673,7 @@ namespace DorleZo.classes
             InstanceName = InstanceName + " | " + Imp2 + Imp3;
             videomode = document.SelectSingleNode("configuration").SelectSingleNode("controllers").SelectSingleNode("tcp").SelectSingleNode("port");
             int Imp5 = Convert.ToInt32(videomode.InnerText);
-            GlobalServerPOrt = Imp5;
+            GlobalServerPort = Imp5;
             string Imp6 = AppPaths["VideoServerPath"] + "casparcg.exe";
             string Imp7 = "127.0.0.1";
             VideoServerClass.StartUpServer(Imp6, Imp7, Imp5, LoggingClass, ParentWindow1.MainPlaylist);

@@ -174,7 +174,7 @@ namespace DorleZo.classes
                         Dictionary<string, string> dict = new Dictionary<string, string>();
 
                         XmlElement node = doc.CreateElement(String.Empty, "item", string.Empty);
-                        node.SetAttribute("ply_id", itemo.UniqeID);
+                        node.SetAttribute("ply_id", itemo.UniqueID);
                         node.SetAttribute("ply_start", itemo.StartTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                         node.SetAttribute("ply_end", itemo.EndTime.ToString("yyyy-MM-dd HH:mm:ss.fff"));
                         node.SetAttribute("ply_duration", itemo.TOTAL_DURATION.ToString(@"hh\:mm\:ss\.fff"));
@@ -233,7 +233,7 @@ namespace DorleZo.classes
                         PlayListForm.instancelab.Content = InstanceName;
                     }
                     
-                    PlayListForm.IsNotSafed = false;
+                    PlayListForm.IsNotSaved = false;
                 }));
             }
             else

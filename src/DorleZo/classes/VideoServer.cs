@@ -61,7 +61,7 @@ namespace DorleZo.classes
                     string dataLine = "INFO" + Environment.NewLine;
 
 
-                    _caspserver = new TcpClient("127.0.0.1", PlaylistHost.InitInst.GlobalServerPOrt);
+                    _caspserver = new TcpClient("127.0.0.1", PlaylistHost.InitInst.GlobalServerPort);
 
                     // Get a client stream for reading and writing.
                     NetworkStream stream = _caspserver.GetStream();
@@ -321,7 +321,7 @@ namespace DorleZo.classes
                         }
                         catch
                         {
-                            LoggingClass.CreteLogEntry("VIDEO SERVER ERROR", null, true, false);
+                            LoggingClass.CreateLogEntry("VIDEO SERVER ERROR", null, true, false);
                         }
                     });
                 }
