@@ -241,7 +241,7 @@ namespace DorleZo.classes
         {
             bool isonair = false;
             string ff="";
-            foreach (playlist_item item in  Init.ParentWindow1.MainPlaylist.PlayListHost.Children)
+            foreach (playlist_item item in  Init.ParentWindow.MainPlaylist.PlayListHost.Children)
             {
                 if (item.CurrentState == "ONAIR")
                 {

@@ -44,7 +44,7 @@ namespace DorleZo.classes
         public ArrayList LogoArray;
         public ArrayList Cats;
         public ArrayList CGArray;
-        public MainWindow ParentWindow1;
+        public MainWindow ParentWindow;
         VideoServer VideoServerClass;
 
         public void Init(PlayList ParentMainList, VideoServer VideoServerInputter, Dictionary<string, string> AppPathsParent, bool isOfflineer)
@@ -53,7 +53,7 @@ namespace DorleZo.classes
             LoggingClass.isOffline = isOfflineer;
             AppPaths = AppPathsParent;
             LoggingClass.LogPath = AppPathsParent["LogPath"];
-            ParentWindow1 = ParentMainList.ParentWindow;
+            ParentWindow = ParentMainList.ParentWindow;
             VideoServerInputter.isOffline = isOfflineer;
             VideoServerClass = VideoServerInputter;
             LoadAutomations(true);
@@ -85,10 +85,10 @@ namespace DorleZo.classes
 
             if (ChapterSupport == "1")
             {
-                ParentWindow1.chaptersup.IsChecked = true;
+                ParentWindow.chaptersup.IsChecked = true;
             } else
             {
-                ParentWindow1.chaptersup.IsChecked = false;
+                ParentWindow.chaptersup.IsChecked = false;
             }
 
             VideoServerClass.PLAYCHANNEL = PlayChannel;
@@ -97,11 +97,11 @@ namespace DorleZo.classes
                 if (isOffline)
                 {
                     string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    ParentWindow1.Title = System.Windows.Application.ResourceAssembly.GetName().Name + " ListManager V" + version;
+                    ParentWindow.Title = System.Windows.Application.ResourceAssembly.GetName().Name + " ListManager V" + version;
                 } else
                 {
                     string version = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
-                    ParentWindow1.Title = System.Windows.Application.ResourceAssembly.GetName().Name + " V" + version + " | " + InstanceName;
+                    ParentWindow.Title = System.Windows.Application.ResourceAssembly.GetName().Name + " V" + version + " | " + InstanceName;
                 }
             } catch
             {
@@ -178,51 +178,51 @@ namespace DorleZo.classes
         public void LoadCats()
         {
             Cats = new ArrayList();
-            String Imp1 = AppPaths["StartUpPath"] + "cats.xml";
-            MenuItem Imp2;
-            Image Imp3;
+            String CatsFile = AppPaths["StartUpPath"] + "cats.xml";
+            MenuItem MenuEntry;
+            Image MenuIcon;
 
 
-            if (System.IO.File.Exists(Imp1))
+            if (System.IO.File.Exists(CatsFile))
             {
                 try
                 {
                     XmlDocument myxmlsettings = new XmlDocument();
-                    myxmlsettings.Load(Imp1);
+                    myxmlsettings.Load(CatsFile);
                     XmlNode CatNods = myxmlsettings.SelectSingleNode("Categories");
                     foreach (XmlNode CatNod in CatNods)
                     {
-                        ArrayList loger = new ArrayList();
-                        loger.Add(CatNod.Attributes["name"].Value);
-                        loger.Add(CatNod.Attributes["color"].Value);
-                        loger.Add(CatNod.Attributes["automatch"].Value);
-                        Cats.Add(loger);
+                        ArrayList Entry = new ArrayList();
+                        Entry.Add(CatNod.Attributes["name"].Value);
+                        Entry.Add(CatNod.Attributes["color"].Value);
+                        Entry.Add(CatNod.Attributes["automatch"].Value);
+                        Cats.Add(Entry);
                     }
                 }
                 catch { }
             }
 
 
-            ParentWindow1.MainPlaylist.catmenu.Items.Clear();
-            Imp2 = new MenuItem();
-            Imp3 = new Image();
-            Imp3.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-price-tag-48.png") as ImageSource;
-            Imp2.Icon = Imp3;
-            Imp2.Click += new RoutedEventHandler(Click_CatLabel);
-            Imp2.Tag = new string[2] {"","" };
-            Imp2.Header = "Clear Cats";
-            ParentWindow1.MainPlaylist.catmenu.Items.Add(Imp2);
+            ParentWindow.MainPlaylist.catmenu.Items.Clear();
+            MenuEntry = new MenuItem();
+            MenuIcon = new Image();
+            MenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-price-tag-48.png") as ImageSource;
+            MenuEntry.Icon = MenuIcon;
+            MenuEntry.Click += new RoutedEventHandler(Click_CatLabel);
+            MenuEntry.Tag = new string[2] {"","" };
+            MenuEntry.Header = "Clear Cats";
+            ParentWindow.MainPlaylist.catmenu.Items.Add(MenuEntry);
 
             foreach (ArrayList cat in Cats)
             {
-                Imp2 = new MenuItem();
-                Imp3 = new Image();
-                Imp3.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-price-tag-48.png") as ImageSource;
-                Imp2.Icon = Imp3;
-                Imp2.Click += new RoutedEventHandler(Click_CatLabel);
-                Imp2.Tag = new string[2] { cat[0].ToString(),cat[1].ToString() };
-                Imp2.Header = cat[0].ToString();
-                ParentWindow1.MainPlaylist.catmenu.Items.Add(Imp2);
+                MenuEntry = new MenuItem();
+                MenuIcon = new Image();
+                MenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-price-tag-48.png") as ImageSource;
+                MenuEntry.Icon = MenuIcon;
+                MenuEntry.Click += new RoutedEventHandler(Click_CatLabel);
+                MenuEntry.Tag = new string[2] { cat[0].ToString(),cat[1].ToString() };
+                MenuEntry.Header = cat[0].ToString();
+                ParentWindow.MainPlaylist.catmenu.Items.Add(MenuEntry);
             }
 
 
@@ -232,7 +232,7 @@ namespace DorleZo.classes
         private void Click_CatLabel(object sender, RoutedEventArgs e)
         {
             MenuItem obj = (MenuItem)sender;
-            foreach (playlist_item item in ParentWindow1.MainPlaylist.PrimaryPlaylist.Children)
+            foreach (playlist_item item in ParentWindow.MainPlaylist.PrimaryPlaylist.Children)
             {
                 if (item.IsSelected && item.isAvailable)
                 {
@@ -268,30 +268,30 @@ namespace DorleZo.classes
 
         public void LoadCGItems()
         {
-            ParentWindow1.MainPlaylist.cgmenu.Items.Clear();
+            ParentWindow.MainPlaylist.cgmenu.Items.Clear();
             foreach (Dictionary<string, string> cgi in CGArray)
             {
-                MenuItem Imp2 = new MenuItem();
-                Image Imp3 = new Image();
-                Imp3.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-venn-diagram-48.png") as ImageSource;
-                Imp2.Icon = Imp3;
-                Imp2.Click += new RoutedEventHandler(Click_CGItem);
-                Imp2.Tag = cgi["CGIndex"];
-                Imp2.Header = cgi["CGName"];
-                ParentWindow1.MainPlaylist.cgmenu.Items.Add(Imp2);
+                MenuItem MenuEntry = new MenuItem();
+                Image MenuIcon = new Image();
+                MenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-venn-diagram-48.png") as ImageSource;
+                MenuEntry.Icon = MenuIcon;
+                MenuEntry.Click += new RoutedEventHandler(Click_CGItem);
+                MenuEntry.Tag = cgi["CGIndex"];
+                MenuEntry.Header = cgi["CGName"];
+                ParentWindow.MainPlaylist.cgmenu.Items.Add(MenuEntry);
             }
 
-            ParentWindow1.MainPlaylist.logomenu.Items.Clear();
+            ParentWindow.MainPlaylist.logomenu.Items.Clear();
             foreach (Dictionary<string, string> cgi in LogoArray)
             {
-                MenuItem Imp2 = new MenuItem();
-                Image Imp3 = new Image();
-                Imp3.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-sheets-48.png") as ImageSource;
-                Imp2.Icon = Imp3;
-                Imp2.Click += new RoutedEventHandler(Click_LogoItem);
-                Imp2.Tag = cgi["LogoIndex"];
-                Imp2.Header = cgi["LogoName"];
-                ParentWindow1.MainPlaylist.logomenu.Items.Add(Imp2);
+                MenuItem MenuEntry = new MenuItem();
+                Image MenuIcon = new Image();
+                MenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-sheets-48.png") as ImageSource;
+                MenuEntry.Icon = MenuIcon;
+                MenuEntry.Click += new RoutedEventHandler(Click_LogoItem);
+                MenuEntry.Tag = cgi["LogoIndex"];
+                MenuEntry.Header = cgi["LogoName"];
+                ParentWindow.MainPlaylist.logomenu.Items.Add(MenuEntry);
 
             }
         }
@@ -300,7 +300,7 @@ namespace DorleZo.classes
         {
             MenuItem obj = (MenuItem)sender;
 
-            foreach (playlist_item item in ParentWindow1.MainPlaylist.PrimaryPlaylist.Children)
+            foreach (playlist_item item in ParentWindow.MainPlaylist.PrimaryPlaylist.Children)
             {
                 bool willwork = false;
                 if (item.IsSelected && item.isAvailable)
@@ -315,9 +315,9 @@ namespace DorleZo.classes
                 {
 
                     bool passer = true;
-                    foreach (bullet_logocg bigin in item.cglogopanel.Children)
+                    foreach (bullet_logocg Bullet in item.cglogopanel.Children)
                     {
-                        if (bigin.CurrentBulletMode == "logo" && bigin.LogoID.ToString() == obj.Tag.ToString())
+                        if (Bullet.CurrentBulletMode == "logo" && Bullet.LogoID.ToString() == obj.Tag.ToString())
                         {
                             passer = false;
                         }
@@ -330,13 +330,13 @@ namespace DorleZo.classes
                             if (cgi["LogoIndex"] == obj.Tag.ToString())
                             {
 
-                                bullet_logocg tes = new bullet_logocg();
-                                tes.InitBullet("logo", cgi["LogoName"], Convert.ToInt32(cgi["LogoIndex"]), Convert.ToInt32(cgi["LogoDelay"]), null, item);
-                                item.cglogopanel.Children.Add(tes);
+                                bullet_logocg NewBullet = new bullet_logocg();
+                                NewBullet.InitBullet("logo", cgi["LogoName"], Convert.ToInt32(cgi["LogoIndex"]), Convert.ToInt32(cgi["LogoDelay"]), null, item);
+                                item.cglogopanel.Children.Add(NewBullet);
 
                                 if (item.IsSelected && item.CurrentState == "ONAIR")
                                 {
-                                    CGLayers.PlayLogoByID(this, item, ParentWindow1.MainPlaylist.VideoServerClass, "play", false);
+                                    CGLayers.PlayLogoByID(this, item, ParentWindow.MainPlaylist.VideoServerClass, "play", false);
                                 }
                             }
                         }
@@ -352,43 +352,43 @@ namespace DorleZo.classes
 
         private void SortBullets(playlist_item item)
         {
-            ArrayList CgList = new ArrayList();
             ArrayList LogoList = new ArrayList();
+            ArrayList CgList = new ArrayList();
 
 
-            foreach (bullet_logocg bigin in item.cglogopanel.Children)
+            foreach (bullet_logocg Bullet in item.cglogopanel.Children)
             {
-                if (bigin.CurrentBulletMode == "logo")
+                if (Bullet.CurrentBulletMode == "logo")
                 {
-                    CgList.Add(bigin);
+                    LogoList.Add(Bullet);
                 }
             }
 
-            foreach (bullet_logocg bigin in item.cglogopanel.Children)
+            foreach (bullet_logocg Bullet in item.cglogopanel.Children)
             {
-                if (bigin.CurrentBulletMode == "cg")
+                if (Bullet.CurrentBulletMode == "cg")
                 {
-                    LogoList.Add(bigin);
+                    CgList.Add(Bullet);
                 }
             }
             item.cglogopanel.Children.Clear();
-            foreach (bullet_logocg bigin in CgList)
+            foreach (bullet_logocg Bullet in LogoList)
             {
-                item.cglogopanel.Children.Add(bigin);
+                item.cglogopanel.Children.Add(Bullet);
             }
-            foreach (bullet_logocg bigin in LogoList)
+            foreach (bullet_logocg Bullet in CgList)
             {
-                item.cglogopanel.Children.Add(bigin);
+                item.cglogopanel.Children.Add(Bullet);
             }
-            CgList.Clear();
             LogoList.Clear();
+            CgList.Clear();
         }
 
         private void Click_CGItem(object sender, RoutedEventArgs e)
         {
             MenuItem obj = (MenuItem)sender;
 
-            foreach(playlist_item item in ParentWindow1.MainPlaylist.PrimaryPlaylist.Children)
+            foreach(playlist_item item in ParentWindow.MainPlaylist.PrimaryPlaylist.Children)
             {
                 bool willwork = false;
                 if (item.IsSelected && item.isAvailable)
@@ -403,9 +403,9 @@ namespace DorleZo.classes
                 {
 
                     bool passer = true;
-                    foreach (bullet_logocg bigin in item.cglogopanel.Children)
+                    foreach (bullet_logocg Bullet in item.cglogopanel.Children)
                     {
-                        if (bigin.CurrentBulletMode == "cg" && bigin.CGID.ToString() == obj.Tag.ToString())
+                        if (Bullet.CurrentBulletMode == "cg" && Bullet.CGID.ToString() == obj.Tag.ToString())
                         {
                             passer = false;
                         }
@@ -418,18 +418,18 @@ namespace DorleZo.classes
                             if (cgi["CGIndex"] == obj.Tag.ToString())
                             {
                                 
-                                bullet_logocg tes = new bullet_logocg();
-                                ArrayList valu = new ArrayList();
-                                valu.Add(cgi["CGIndex"]);
-                                valu.Add(cgi["CGLayer"]);
-                                valu.Add(cgi["CGUpTime"]);
-                                valu.Add(cgi["CGDowntime"]);
-                                valu.Add(cgi["CGDuration"]);
-                                valu.Add(cgi["PostURL"]);
-                                valu.Add(cgi["CGUri"]);
-                                valu.Add(cgi["CGMix"]);
-                                tes.InitBullet("cg", cgi["CGName"], Convert.ToInt32(cgi["CGIndex"]), 0, valu, item);
-                                item.cglogopanel.Children.Add(tes);
+                                bullet_logocg NewBullet = new bullet_logocg();
+                                ArrayList CGValues = new ArrayList();
+                                CGValues.Add(cgi["CGIndex"]);
+                                CGValues.Add(cgi["CGLayer"]);
+                                CGValues.Add(cgi["CGUpTime"]);
+                                CGValues.Add(cgi["CGDowntime"]);
+                                CGValues.Add(cgi["CGDuration"]);
+                                CGValues.Add(cgi["PostURL"]);
+                                CGValues.Add(cgi["CGUri"]);
+                                CGValues.Add(cgi["CGMix"]);
+                                NewBullet.InitBullet("cg", cgi["CGName"], Convert.ToInt32(cgi["CGIndex"]), 0, CGValues, item);
+                                item.cglogopanel.Children.Add(NewBullet);
                             }
                         }
                     }
@@ -443,8 +443,8 @@ namespace DorleZo.classes
 
         public void LoadAllPlugins()
         {
-            ParentWindow1.MainPlaylist.pluginmenu.Items.Clear();
-            ParentWindow1.eidplugin.Items.Clear();
+            ParentWindow.MainPlaylist.pluginmenu.Items.Clear();
+            ParentWindow.eidplugin.Items.Clear();
             String appfolder = AppPaths["StartUpPath"] + "plugins\\";
 
             
@@ -471,24 +471,24 @@ namespace DorleZo.classes
                 string[] files = Directory.GetFiles(appfolder, "*.py");
                 foreach (string PY in files)
                 {
-                    MenuItem Imp2 = new MenuItem();
-                    Image Imp3 = new Image();
-                    Imp3.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-plugin-48.png") as ImageSource;
-                    Imp2.Icon = Imp3;
-                    Imp2.Click += new RoutedEventHandler(Click_PluginItem);
-                    Imp2.Tag = PY;
-                    Imp2.ToolTip = PY;
-                    Imp2.Header = Path.GetFileNameWithoutExtension(PY);
-                    ParentWindow1.MainPlaylist.pluginmenu.Items.Add(Imp2);
+                    MenuItem MenuEntry = new MenuItem();
+                    Image MenuIcon = new Image();
+                    MenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-plugin-48.png") as ImageSource;
+                    MenuEntry.Icon = MenuIcon;
+                    MenuEntry.Click += new RoutedEventHandler(Click_PluginItem);
+                    MenuEntry.Tag = PY;
+                    MenuEntry.ToolTip = PY;
+                    MenuEntry.Header = Path.GetFileNameWithoutExtension(PY);
+                    ParentWindow.MainPlaylist.pluginmenu.Items.Add(MenuEntry);
 
-                    MenuItem Imp2a = new MenuItem();
-                    Image Imp3a = new Image();
-                    Imp3a.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-design-48.png") as ImageSource;
-                    Imp2a.Icon = Imp3a;
-                    Imp2a.Click += new RoutedEventHandler(Click_EditPluginItem);
-                    Imp2a.Tag = PY;
-                    Imp2a.Header = Path.GetFileNameWithoutExtension(PY);
-                    ParentWindow1.eidplugin.Items.Add(Imp2a);
+                    MenuItem EditMenuEntry = new MenuItem();
+                    Image EditMenuIcon = new Image();
+                    EditMenuIcon.Source = new ImageSourceConverter().ConvertFromString("pack://application:,,,/DorleZo;component/icon/icons8-design-48.png") as ImageSource;
+                    EditMenuEntry.Icon = EditMenuIcon;
+                    EditMenuEntry.Click += new RoutedEventHandler(Click_EditPluginItem);
+                    EditMenuEntry.Tag = PY;
+                    EditMenuEntry.Header = Path.GetFileNameWithoutExtension(PY);
+                    ParentWindow.eidplugin.Items.Add(EditMenuEntry);
                 }
             }
 
@@ -500,10 +500,10 @@ namespace DorleZo.classes
             string MyFile = obj.Tag.ToString();
             Task.Run(() =>
             {
-                ProcessStartInfo Vu = new ProcessStartInfo();
-                Vu.FileName = AppPaths["StartUpPath"] + "notepad++\\notepad++.exe";
-                Vu.Arguments = "\"" + MyFile + "\" -nosession";
-                Process myProcess = Process.Start(Vu);
+                ProcessStartInfo EditorStart = new ProcessStartInfo();
+                EditorStart.FileName = AppPaths["StartUpPath"] + "notepad++\\notepad++.exe";
+                EditorStart.Arguments = "\"" + MyFile + "\" -nosession";
+                Process myProcess = Process.Start(EditorStart);
                 myProcess.EnableRaisingEvents = true;
                 myProcess.Exited += new EventHandler(myProcess_Exited);
             }
@@ -515,9 +515,9 @@ namespace DorleZo.classes
             ((Process)sender).Close();
             try
             {
-                ParentWindow1.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
+                ParentWindow.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() =>
                 {
-                    ParentWindow1.MainPlaylist.SendMess("Plugin changed!", "The plugin was changed. Do you want to reload the plugin to make it available in DorleZo?", "", "pluginchanged");
+                    ParentWindow.MainPlaylist.SendMess("Plugin changed!", "The plugin was changed. Do you want to reload the plugin to make it available in DorleZo?", "", "pluginchanged");
                 }));
             } catch { }
         }
@@ -525,13 +525,13 @@ namespace DorleZo.classes
         private void Click_PluginItem(object sender, RoutedEventArgs e)
         {
             MenuItem obj = (MenuItem)sender;
-            playlist_item fitem = ParentWindow1.MainPlaylist.GetSingleSelected();
+            playlist_item fitem = ParentWindow.MainPlaylist.GetSingleSelected();
             int selindex = 0;
             string ButtonStartTime = DateTime.Now.ToString();
             if (fitem != null)
             {
                 ButtonStartTime = fitem.StartTime.ToString();
-                selindex = ParentWindow1.MainPlaylist.GetIndexByItem(fitem);
+                selindex = ParentWindow.MainPlaylist.GetIndexByItem(fitem);
             }
             ArrayList meta = new ArrayList();
             meta.Add("");
@@ -554,12 +554,12 @@ namespace DorleZo.classes
 
                 if (System.IO.Path.GetExtension(obj.Tag.ToString()) == ".py")
                 {
-                    selindex = ParentWindow1.MainPlaylist.InsertPYFile(selindex, obj.Tag.ToString(), uids, true, true);
+                    selindex = ParentWindow.MainPlaylist.InsertPYFile(selindex, obj.Tag.ToString(), uids, true, true);
                 }
                 else
                 {
-                    ite = ite.PlaylistItem_Create(obj.Tag.ToString(), ParentWindow1.MainPlaylist, meta);
-                    ParentWindow1.MainPlaylist.PrimaryPlaylist.Children.Insert(selindex, ite);
+                    ite = ite.PlaylistItem_Create(obj.Tag.ToString(), ParentWindow.MainPlaylist, meta);
+                    ParentWindow.MainPlaylist.PrimaryPlaylist.Children.Insert(selindex, ite);
                 }
 
 
@@ -568,20 +568,20 @@ namespace DorleZo.classes
             {
                 if (System.IO.Path.GetExtension(obj.Tag.ToString()) == ".py")
                 {
-                    selindex = ParentWindow1.MainPlaylist.InsertPYFile(-1, obj.Tag.ToString(), uids, true, true);
+                    selindex = ParentWindow.MainPlaylist.InsertPYFile(-1, obj.Tag.ToString(), uids, true, true);
                 } else
                 {
-                    ite = ite.PlaylistItem_Create(obj.Tag.ToString(), ParentWindow1.MainPlaylist, meta);
-                    ParentWindow1.MainPlaylist.PrimaryPlaylist.Children.Add(ite);
+                    ite = ite.PlaylistItem_Create(obj.Tag.ToString(), ParentWindow.MainPlaylist, meta);
+                    ParentWindow.MainPlaylist.PrimaryPlaylist.Children.Add(ite);
                     string[] uiditm = new string[2] { ite.UniqueID, ite.SourceFile };
                     uids.Add(uiditm);
                 }
             }
 
-            ParentWindow1.MainPlaylist.IngestMaxFiles += uids.Count;
+            ParentWindow.MainPlaylist.IngestMaxFiles += uids.Count;
 
-            ParentWindow1.MainPlaylist.IngestingProcess(0, true);
-            ParentWindow1.MainPlaylist.DoIngestList(uids);
+            ParentWindow.MainPlaylist.IngestingProcess(0, true);
+            ParentWindow.MainPlaylist.DoIngestList(uids);
         }
 
 
@@ -590,22 +590,22 @@ namespace DorleZo.classes
             LogoArray = new ArrayList();
             if (DisableLogo == "0")
             {
-                int Imp = 0;
-                XElement Imp2 = XElement.Load(AppPaths["StartUpPath"] + "cg\\logo.xml");
-                IEnumerable<XElement> imp3 = Imp2.Elements("Logo");
-                foreach (XElement ImpA in imp3)
+                int Index = 0;
+                XElement Root = XElement.Load(AppPaths["StartUpPath"] + "cg\\logo.xml");
+                IEnumerable<XElement> Nodes = Root.Elements("Logo");
+                foreach (XElement Node in Nodes)
                 {
-                    Dictionary<string, string> loger = new Dictionary<string, string>();
-                    loger.Add("LogoIndex", Imp.ToString());
-                    loger.Add("LogoName", ImpA.Element("LogoName").Value.ToString());
-                    loger.Add("LogoUri", ImpA.Element("LogoUri").Value.ToString());
-                    loger.Add("LogoDelay", ImpA.Element("LogoDelay").Value.ToString());
-                    loger.Add("LogoMix", ImpA.Element("LogoMix").Value.ToString());
-                    loger.Add("AutoOn", ImpA.Element("AutoOn").Value.ToString());
-                    loger.Add("AutoOff", ImpA.Element("AutoOff").Value.ToString());
-                    loger.Add("PlayLayer", ImpA.Element("PlayLayer").Value.ToString());
-                    LogoArray.Add(loger);
-                    Imp += 1;
+                    Dictionary<string, string> Entry = new Dictionary<string, string>();
+                    Entry.Add("LogoIndex", Index.ToString());
+                    Entry.Add("LogoName", Node.Element("LogoName").Value.ToString());
+                    Entry.Add("LogoUri", Node.Element("LogoUri").Value.ToString());
+                    Entry.Add("LogoDelay", Node.Element("LogoDelay").Value.ToString());
+                    Entry.Add("LogoMix", Node.Element("LogoMix").Value.ToString());
+                    Entry.Add("AutoOn", Node.Element("AutoOn").Value.ToString());
+                    Entry.Add("AutoOff", Node.Element("AutoOff").Value.ToString());
+                    Entry.Add("PlayLayer", Node.Element("PlayLayer").Value.ToString());
+                    LogoArray.Add(Entry);
+                    Index += 1;
                 }
             }
            
@@ -618,25 +618,25 @@ namespace DorleZo.classes
             CGArray = new ArrayList();
             if (DisableCG == "0")
             {
-                int Imp = 0;
-                XElement Imp2 = XElement.Load(AppPaths["StartUpPath"] + "cg\\cg.xml");
-                IEnumerable<XElement> imp3 = Imp2.Elements("CG");
-                foreach (XElement ImpA in imp3)
+                int Index = 0;
+                XElement Root = XElement.Load(AppPaths["StartUpPath"] + "cg\\cg.xml");
+                IEnumerable<XElement> Nodes = Root.Elements("CG");
+                foreach (XElement Node in Nodes)
                 {
-                    Dictionary<string, string> loger = new Dictionary<string, string>();
-                    loger.Add("CGIndex", Imp.ToString());
-                    loger.Add("CGName", ImpA.Element("CGName").Value.ToString());
-                    loger.Add("CGUri", ImpA.Element("CGUri").Value.ToString());
-                    loger.Add("CGUpTime", ImpA.Element("CGUpTime").Value.ToString());
-                    loger.Add("CGDowntime", ImpA.Element("CGDowntime").Value.ToString());
-                    loger.Add("CGDuration", ImpA.Element("CGDuration").Value.ToString());
-                    loger.Add("CGMix", ImpA.Element("CGMix").Value.ToString());
-                    loger.Add("PostURL", ImpA.Element("PostURL").Value.ToString());
-                    loger.Add("CGLayer", ImpA.Element("CGLayer").Value.ToString());
-                    loger.Add("AutoOn", ImpA.Element("AutoOn").Value.ToString());
-                    loger.Add("AutoOff", ImpA.Element("AutoOff").Value.ToString());
-                    CGArray.Add(loger);
-                    Imp += 1;
+                    Dictionary<string, string> Entry = new Dictionary<string, string>();
+                    Entry.Add("CGIndex", Index.ToString());
+                    Entry.Add("CGName", Node.Element("CGName").Value.ToString());
+                    Entry.Add("CGUri", Node.Element("CGUri").Value.ToString());
+                    Entry.Add("CGUpTime", Node.Element("CGUpTime").Value.ToString());
+                    Entry.Add("CGDowntime", Node.Element("CGDowntime").Value.ToString());
+                    Entry.Add("CGDuration", Node.Element("CGDuration").Value.ToString());
+                    Entry.Add("CGMix", Node.Element("CGMix").Value.ToString());
+                    Entry.Add("PostURL", Node.Element("PostURL").Value.ToString());
+                    Entry.Add("CGLayer", Node.Element("CGLayer").Value.ToString());
+                    Entry.Add("AutoOn", Node.Element("AutoOn").Value.ToString());
+                    Entry.Add("AutoOff", Node.Element("AutoOff").Value.ToString());
+                    CGArray.Add(Entry);
+                    Index += 1;
                 }
             }
           
@@ -649,37 +649,37 @@ namespace DorleZo.classes
 
             XmlDocument document = new XmlDocument();
             document.Load(AppPaths["VideoServerPath"] + "casparcg.config");
-            XmlNode videomode = document.SelectSingleNode("configuration").SelectSingleNode("channels").SelectSingleNode("channel").SelectSingleNode("video-mode");
-            string Imp2 = videomode.InnerText;
-            string Imp3 = "";
-            bool interlaced = Imp2.Contains("i");
-            Double Imp4 = Convert.ToInt32(Imp2.Substring(Imp2.Length - 4)) / 100.0;
-            Imp4 = Math.Round(Imp4);
-            GlobalTotalFrames = Convert.ToInt32(Imp4);
+            XmlNode modenode = document.SelectSingleNode("configuration").SelectSingleNode("channels").SelectSingleNode("channel").SelectSingleNode("video-mode");
+            string VideoMode = modenode.InnerText;
+            string Interlace = "";
+            bool interlaced = VideoMode.Contains("i");
+            Double FrameRate = Convert.ToInt32(VideoMode.Substring(VideoMode.Length - 4)) / 100.0;
+            FrameRate = Math.Round(FrameRate);
+            GlobalTotalFrames = Convert.ToInt32(FrameRate);
 
 
             if (interlaced)
             {
-                Imp4 = Imp4 / 2;
+                FrameRate = FrameRate / 2;
             }
 
-            GlobalFramesinterlaced = Convert.ToInt32(Imp4);
+            GlobalFramesinterlaced = Convert.ToInt32(FrameRate);
 
             if (interlaced)
             {
-                Imp3 = "i";
+                Interlace = "i";
             }
 
-            InstanceName = InstanceName + " | " + Imp2 + Imp3;
-            videomode = document.SelectSingleNode("configuration").SelectSingleNode("controllers").SelectSingleNode("tcp").SelectSingleNode("port");
-            int Imp5 = Convert.ToInt32(videomode.InnerText);
-            GlobalServerPort = Imp5;
-            string Imp6 = AppPaths["VideoServerPath"] + "casparcg.exe";
-            string Imp7 = "127.0.0.1";
-            VideoServerClass.StartUpServer(Imp6, Imp7, Imp5, LoggingClass, ParentWindow1.MainPlaylist);
+            InstanceName = InstanceName + " | " + VideoMode + Interlace;
+            XmlNode portnode = document.SelectSingleNode("configuration").SelectSingleNode("controllers").SelectSingleNode("tcp").SelectSingleNode("port");
+            int Port = Convert.ToInt32(portnode.InnerText);
+            GlobalServerPort = Port;
+            string ServerPath = AppPaths["VideoServerPath"] + "casparcg.exe";
+            string ServerIP = "127.0.0.1";
+            VideoServerClass.StartUpServer(ServerPath, ServerIP, Port, LoggingClass, ParentWindow.MainPlaylist);
         }
 
-        public playlist_item LoadByString(string ply_uid, string ply_in, string ply_out, string ply_start, string ply_end, string state, string ply_module, string ply_oduration, string ply_title, string ply_path, PlayList PlayListForm1, string ply_logo, string ply_cg, string ply_pluginoption, string ply_cats)
+        public playlist_item LoadByString(string ply_uid, string ply_in, string ply_out, string ply_start, string ply_end, string state, string ply_module, string ply_oduration, string ply_title, string ply_path, PlayList PlayListForm, string ply_logo, string ply_cg, string ply_pluginoption, string ply_cats)
         {
             ArrayList meta = new ArrayList();
             meta.Add(ply_uid);
@@ -696,7 +696,7 @@ namespace DorleZo.classes
             meta.Add(ply_pluginoption);
             meta.Add(ply_cats);
             playlist_item ite = new playlist_item();
-            return ite.PlaylistItem_Create(ply_path, PlayListForm1,meta);
+            return ite.PlaylistItem_Create(ply_path, PlayListForm,meta);
         }
 
     }
