@@ -16,16 +16,16 @@ namespace DorleZo.classes
                     PlugInFile = "\"" + PlugInFile + "\"";
 
                     // Run Python CMD only
-                    Process PythonBHVPlugInProcess = new Process();
-                    PythonBHVPlugInProcess.StartInfo.UseShellExecute = false;
-                    PythonBHVPlugInProcess.StartInfo.RedirectStandardOutput = true;
-                    PythonBHVPlugInProcess.StartInfo.CreateNoWindow = true;
-                    PythonBHVPlugInProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
-                    PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
-                    PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile;
-                    PythonBHVPlugInProcess.Start();
-                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.Close();
+                    Process PythonProcess = new Process();
+                    PythonProcess.StartInfo.UseShellExecute = false;
+                    PythonProcess.StartInfo.RedirectStandardOutput = true;
+                    PythonProcess.StartInfo.CreateNoWindow = true;
+                    PythonProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
+                    PythonProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
+                    PythonProcess.StartInfo.Arguments = PlugInFile;
+                    PythonProcess.Start();
+                    PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.Close();
                 }
             });
         }
@@ -42,23 +42,23 @@ namespace DorleZo.classes
                     PlugInFile = "\"" + PlugInFile + "\"";
 
                     // Run Python CMD only
-                    Process PythonBHVPlugInProcess = new Process();
-                    PythonBHVPlugInProcess.StartInfo.UseShellExecute = false;
-                    PythonBHVPlugInProcess.StartInfo.RedirectStandardOutput = true;
-                    PythonBHVPlugInProcess.StartInfo.RedirectStandardError = true;
-                    PythonBHVPlugInProcess.StartInfo.CreateNoWindow = true;
-                    PythonBHVPlugInProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
-                    PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
-                    PythonBHVPlugInProcess.StartInfo.Arguments = @" -m py_compile " + PlugInFile;
-                    PythonBHVPlugInProcess.Start();
+                    Process PythonProcess = new Process();
+                    PythonProcess.StartInfo.UseShellExecute = false;
+                    PythonProcess.StartInfo.RedirectStandardOutput = true;
+                    PythonProcess.StartInfo.RedirectStandardError = true;
+                    PythonProcess.StartInfo.CreateNoWindow = true;
+                    PythonProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
+                    PythonProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
+                    PythonProcess.StartInfo.Arguments = @" -m py_compile " + PlugInFile;
+                    PythonProcess.Start();
 
                     // GET THE ERROR if there is a error
-                    cmdOutput = PythonBHVPlugInProcess.StandardError.ReadToEnd();
-                    cmdOutput = cmdOutput + PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
+                    cmdOutput = PythonProcess.StandardError.ReadToEnd();
+                    cmdOutput = cmdOutput + PythonProcess.StandardOutput.ReadToEnd();
 
-                    PythonBHVPlugInProcess.WaitForExit(30000);
+                    PythonProcess.WaitForExit(30000);
 
-                    PythonBHVPlugInProcess.Close();
+                    PythonProcess.Close();
                 }
                 catch (System.Exception ex)
                 {
@@ -69,24 +69,24 @@ namespace DorleZo.classes
             return cmdOutput;
         }
 
-        public void RunPlugin(string PlugInFile, string PythonCommand, InitInstance InitClass, string atts)
+        public void RunPlugin(string PlugInFile, string PythonCommand, InitInstance InitClass, string Options)
         {
             // Make sure the file exits, then escape, then start process
             if (File.Exists(PlugInFile))
             {
                 System.Threading.Tasks.Task.Run(() =>
                 {
-                    string atta = "";
+                    string OptionArgs = "";
 
                     // Add Attributes
-                    if (atts != "")
+                    if (Options != "")
                     {
                         // Add Attributes
-                        foreach (string attt in atts.Split(new char[] { ';' }))
+                        foreach (string Option in Options.Split(new char[] { ';' }))
                         {
-                            if (attt != "")
+                            if (Option != "")
                             {
-                                atta = atta + " \"" + attt.Replace("\"", "\\\"") + "\"";
+                                OptionArgs = OptionArgs + " \"" + Option.Replace("\"", "\\\"") + "\"";
                             }
                         }
                     }
@@ -95,16 +95,16 @@ namespace DorleZo.classes
                     PlugInFile = "\"" + PlugInFile + "\"";
 
                     // Run Python CMD only
-                    Process PythonBHVPlugInProcess = new Process();
-                    PythonBHVPlugInProcess.StartInfo.UseShellExecute = false;
-                    PythonBHVPlugInProcess.StartInfo.RedirectStandardOutput = true;
-                    PythonBHVPlugInProcess.StartInfo.CreateNoWindow = true;
-                    PythonBHVPlugInProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
-                    PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
-                    PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand + atta;
-                    PythonBHVPlugInProcess.Start();
-                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.Close();
+                    Process PythonProcess = new Process();
+                    PythonProcess.StartInfo.UseShellExecute = false;
+                    PythonProcess.StartInfo.RedirectStandardOutput = true;
+                    PythonProcess.StartInfo.CreateNoWindow = true;
+                    PythonProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
+                    PythonProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
+                    PythonProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand + OptionArgs;
+                    PythonProcess.Start();
+                    PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.Close();
                 });
             }
         }
@@ -118,50 +118,50 @@ namespace DorleZo.classes
                 PlugInFile = "\"" + PlugInFile + "\"";
 
                 // Run Python CMD only
-                Process PythonBHVPlugInProcess = new Process();
-                PythonBHVPlugInProcess.StartInfo.UseShellExecute = false;
-                PythonBHVPlugInProcess.StartInfo.RedirectStandardOutput = true;
-                PythonBHVPlugInProcess.StartInfo.CreateNoWindow = true;
-                PythonBHVPlugInProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
-                PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
-                PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand;
-                PythonBHVPlugInProcess.Start();
+                Process PythonProcess = new Process();
+                PythonProcess.StartInfo.UseShellExecute = false;
+                PythonProcess.StartInfo.RedirectStandardOutput = true;
+                PythonProcess.StartInfo.CreateNoWindow = true;
+                PythonProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
+                PythonProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
+                PythonProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand;
+                PythonProcess.Start();
 
                 if (PythonCommand == @"gui")
                 {
                     // IF THERE IS AN OUTPUT THEN THERE IS A GUI
-                    string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.WaitForExit(30000);
-                    PythonBHVPlugInProcess.Close();
+                    string Output = PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.WaitForExit(30000);
+                    PythonProcess.Close();
 
-                    if (test != "") { return true; }
+                    if (Output != "") { return true; }
                     else { return false; }
                 }
                 else
                 {
-                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.Close();
+                    PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.Close();
                     return false;
                 }
             }
             else { return false; }
         }
 
-        public string LoadPlugin(string PlugInFile, string PythonCommand, InitInstance InitClass, string atts = "")
+        public string LoadPlugin(string PlugInFile, string PythonCommand, InitInstance InitClass, string Options = "")
         {
             if (File.Exists(PlugInFile))
             {
-                string atta = "";
+                string OptionArgs = "";
 
                 // Add Attributes
-                if (atts != "")
+                if (Options != "")
                 {
                     // Add Attributes
-                    foreach (string attt in atts.Split(new char[] { ';' }))
+                    foreach (string Option in Options.Split(new char[] { ';' }))
                     {
-                        if (attt != "")
+                        if (Option != "")
                         {
-                            atta = atta + " \"" + attt.Replace("\"", "\\\"") + "\"";
+                            OptionArgs = OptionArgs + " \"" + Option.Replace("\"", "\\\"") + "\"";
                         }
                     }
                 }
@@ -170,40 +170,40 @@ namespace DorleZo.classes
                 PlugInFile = "\"" + PlugInFile + "\"";
 
                 // Run Python CMD only
-                Process PythonBHVPlugInProcess = new Process();
+                Process PythonProcess = new Process();
 
-                PythonBHVPlugInProcess.StartInfo.UseShellExecute = false;
-                PythonBHVPlugInProcess.StartInfo.RedirectStandardOutput = true;
-                PythonBHVPlugInProcess.StartInfo.CreateNoWindow = true;
-                PythonBHVPlugInProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
-                PythonBHVPlugInProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
-                PythonBHVPlugInProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand + atta;
-                PythonBHVPlugInProcess.Start();
+                PythonProcess.StartInfo.UseShellExecute = false;
+                PythonProcess.StartInfo.RedirectStandardOutput = true;
+                PythonProcess.StartInfo.CreateNoWindow = true;
+                PythonProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(WorkingDirectory) + @"\";
+                PythonProcess.StartInfo.FileName = InitClass.AppPaths["StartUpPath"] + @"python\python.exe";
+                PythonProcess.StartInfo.Arguments = PlugInFile + " " + PythonCommand + OptionArgs;
+                PythonProcess.Start();
                 System.Threading.Thread.Sleep(500);
 
                 if (PythonCommand == @"gui")
                 {
                     // IF THERE IS AN OUTPUT THEN THERE IS A GUI
-                    string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.WaitForExit(30000);
-                    PythonBHVPlugInProcess.Close();
+                    string Output = PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.WaitForExit(30000);
+                    PythonProcess.Close();
 
-                    if (test != "") { return test; }
+                    if (Output != "") { return Output; }
                     else { return "0"; }
                 }
                 else if (PythonCommand == @"load")
                 {
-                    string test = PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.WaitForExit(3 * 1000);
-                    PythonBHVPlugInProcess.Close();
+                    string Output = PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.WaitForExit(3 * 1000);
+                    PythonProcess.Close();
 
-                    if (test != "") { return test; }
+                    if (Output != "") { return Output; }
                     else { return "0"; }
                 }
                 else
                 {
-                    PythonBHVPlugInProcess.StandardOutput.ReadToEnd();
-                    PythonBHVPlugInProcess.Close();
+                    PythonProcess.StandardOutput.ReadToEnd();
+                    PythonProcess.Close();
                     return "0";
                 }
             }

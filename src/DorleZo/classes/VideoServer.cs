@@ -134,12 +134,12 @@ namespace DorleZo.classes
 
         public void ClearPlayout(bool fromstart = false)
         {
-            int startchannel = 2;
+            int startlayer = 2;
             if(fromstart == true)
             {
-                startchannel = 1;
+                startlayer = 1;
             }
-            for (int i = startchannel; i < 24; i++)
+            for (int i = startlayer; i < 24; i++)
             {
                 string command = "STOP";
 
