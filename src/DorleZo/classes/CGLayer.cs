@@ -11,21 +11,21 @@ namespace DorleZo.classes
     public class CGLayer
     {
 
-        public void PlayCG(playlist_item Item, VideoServer vidserverclass, TimeSpan UpTime, TimeSpan DownTime, PlayList PlayLister)
+        public void PlayCG(playlist_item Item, VideoServer vidserverclass, TimeSpan UpTime, TimeSpan DownTime, PlayList PlayListForm)
         {
             bool isonair = false;
-            string ff = "";
-            foreach (playlist_item item in PlayLister.PlayListHost.Children) {
+            string NextComment = "";
+            foreach (playlist_item item in PlayListForm.PlayListHost.Children) {
                 if (item.CurrentState == "ONAIR")
                 {
                     isonair = true;
                 }
                     if (item.SourceFile == "Comment.plyevent" & isonair)
                     {
-                        if (ff == "")
+                        if (NextComment == "")
                         {
 
-                            ff = item.GetFileNameOnly;
+                            NextComment = item.GetFileNameOnly;
                         }
                        
                     }
@@ -39,16 +39,16 @@ namespace DorleZo.classes
 
                     if (li.CGUpTime.TotalMilliseconds > 0)
                     {
-                        if (li.CGUpTime.ToString("hh\\:mm\\:ss") == UpTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG(li.CGSource, li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile, ff,Item); }
-                        if (li.CGUpTime.Add(li.CGDuration).ToString("hh\\:mm\\:ss") == UpTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG("", li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile, ff,Item); }
+                        if (li.CGUpTime.ToString("hh\\:mm\\:ss") == UpTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG(li.CGSource, li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile, NextComment,Item); }
+                        if (li.CGUpTime.Add(li.CGDuration).ToString("hh\\:mm\\:ss") == UpTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG("", li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile, NextComment,Item); }
 
                       
                     }
                     if (li.CGDowntime.TotalMilliseconds > 0)
                     {
 
-                        if (li.CGDowntime.ToString("hh\\:mm\\:ss") == DownTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG(li.CGSource, li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile,ff, Item); }
-                        if (li.CGDowntime.Subtract(li.CGDuration).ToString("hh\\:mm\\:ss") == DownTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG("", li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile,ff, Item); }
+                        if (li.CGDowntime.ToString("hh\\:mm\\:ss") == DownTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG(li.CGSource, li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile,NextComment, Item); }
+                        if (li.CGDowntime.Subtract(li.CGDuration).ToString("hh\\:mm\\:ss") == DownTime.ToString("hh\\:mm\\:ss")) { vidserverclass.PlayLogoCG("", li.CGLayer.ToString(), li.CGMix.ToString(), 0, li.PostURL, Item.SourceFile,NextComment, Item); }
 
                        
                     }
@@ -65,18 +65,17 @@ namespace DorleZo.classes
 
             if (mode == "logo")
             {
-                ArrayList tmpAr = Init.LogoArray;
-                foreach (Dictionary<string, string> item in tmpAr)
+                foreach (Dictionary<string, string> item in Init.LogoArray)
                 {
                     if (item["LogoIndex"] == id)
                     {
-                        bullet_logocg tmppit = new bullet_logocg();
+                        bullet_logocg NewBullet = new bullet_logocg();
 
-                        tmppit.InitBullet("logo", item["LogoName"], Convert.ToInt32(item["LogoIndex"]),Convert.ToInt32(item["LogoDelay"]), null, Item);
+                        NewBullet.InitBullet("logo", item["LogoName"], Convert.ToInt32(item["LogoIndex"]),Convert.ToInt32(item["LogoDelay"]), null, Item);
 
                         
 
-                        Item.cglogopanel.Children.Add(tmppit);
+                        Item.cglogopanel.Children.Add(NewBullet);
 
                     }
 
@@ -84,25 +83,24 @@ namespace DorleZo.classes
             
             }
             if (mode == "cg") {
-                ArrayList tmpAr = Init.CGArray;
-                foreach (Dictionary<string, string> item in tmpAr)
+                foreach (Dictionary<string, string> item in Init.CGArray)
                 {
                     if (item["CGIndex"] == id)
                     {
-                        bullet_logocg tmppit = new bullet_logocg();
+                        bullet_logocg NewBullet = new bullet_logocg();
 
-                        ArrayList adata = new ArrayList();
-                        adata.Add(item["CGIndex"]);
-                        adata.Add(item["CGLayer"]);
-                        adata.Add(item["CGUpTime"]);
-                        adata.Add(item["CGDowntime"]);
-                        adata.Add(item["CGDuration"]);
-                        adata.Add(item["PostURL"]);
-                        adata.Add(item["CGUri"]);
-                        adata.Add(item["CGMix"]);
+                        ArrayList CGValues = new ArrayList();
+                        CGValues.Add(item["CGIndex"]);
+                        CGValues.Add(item["CGLayer"]);
+                        CGValues.Add(item["CGUpTime"]);
+                        CGValues.Add(item["CGDowntime"]);
+                        CGValues.Add(item["CGDuration"]);
+                        CGValues.Add(item["PostURL"]);
+                        CGValues.Add(item["CGUri"]);
+                        CGValues.Add(item["CGMix"]);
 
-                        tmppit.InitBullet("cg", item["CGName"], Convert.ToInt32(item["CGIndex"]), 0, adata, Item);
-                        Item.cglogopanel.Children.Add(tmppit);
+                        NewBullet.InitBullet("cg", item["CGName"], Convert.ToInt32(item["CGIndex"]), 0, CGValues, Item);
+                        Item.cglogopanel.Children.Add(NewBullet);
 
                     }
 
@@ -119,18 +117,14 @@ namespace DorleZo.classes
             if (Path.GetExtension(Item.SourceFile) != ".plyevent")
             {
 
-                ArrayList logosArray = Init.LogoArray;
-                Dictionary<string, string> tmpArray = null;
-                foreach (Dictionary<string, string> item in logosArray)
+                foreach (Dictionary<string, string> item in Init.LogoArray)
                 {
 
-                    bool shouldit = ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
-                    if (shouldit)
+                    if (ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]))
                     {
-                        tmpArray = item;
-                        bullet_logocg tmppit = new bullet_logocg();
-                        tmppit.InitBullet("logo",tmpArray["LogoName"], Convert.ToInt32(tmpArray["LogoIndex"]), Convert.ToInt32(tmpArray["LogoDelay"]), null ,Item);
-                        Item.cglogopanel.Children.Add(tmppit);
+                        bullet_logocg NewBullet = new bullet_logocg();
+                        NewBullet.InitBullet("logo",item["LogoName"], Convert.ToInt32(item["LogoIndex"]), Convert.ToInt32(item["LogoDelay"]), null ,Item);
+                        Item.cglogopanel.Children.Add(NewBullet);
 
                     }
                 }
@@ -146,29 +140,25 @@ namespace DorleZo.classes
             if (Path.GetExtension(Item.SourceFile) != ".plyevent")
             {
 
-                ArrayList cgArray = Init.CGArray;
-                Dictionary<string, string> tmpArray = null;
-                foreach (Dictionary<string, string> item in cgArray)
+                foreach (Dictionary<string, string> item in Init.CGArray)
                 {
 
-                    bool shouldit = ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]);
-                    if (shouldit)
+                    if (ShouldLogoOn(Item.SourceFile, item["AutoOn"], item["AutoOff"]))
                     {
-                        tmpArray = item;
-                        bullet_logocg tmppit = new bullet_logocg();
+                        bullet_logocg NewBullet = new bullet_logocg();
 
-                        ArrayList adata = new ArrayList();
-                        adata.Add(tmpArray["CGIndex"]);
-                        adata.Add(tmpArray["CGLayer"]);
-                        adata.Add(tmpArray["CGUpTime"]);
-                        adata.Add(tmpArray["CGDowntime"]);
-                        adata.Add(tmpArray["CGDuration"]);
-                        adata.Add(tmpArray["PostURL"]);
-                        adata.Add(tmpArray["CGUri"]);
-                        adata.Add(tmpArray["CGMix"]);
+                        ArrayList CGValues = new ArrayList();
+                        CGValues.Add(item["CGIndex"]);
+                        CGValues.Add(item["CGLayer"]);
+                        CGValues.Add(item["CGUpTime"]);
+                        CGValues.Add(item["CGDowntime"]);
+                        CGValues.Add(item["CGDuration"]);
+                        CGValues.Add(item["PostURL"]);
+                        CGValues.Add(item["CGUri"]);
+                        CGValues.Add(item["CGMix"]);
 
-                        tmppit.InitBullet("cg",tmpArray["CGName"], Convert.ToInt32(tmpArray["CGIndex"]), 0, adata, Item);
-                        Item.cglogopanel.Children.Add(tmppit);
+                        NewBullet.InitBullet("cg",item["CGName"], Convert.ToInt32(item["CGIndex"]), 0, CGValues, Item);
+                        Item.cglogopanel.Children.Add(NewBullet);
 
 
                     }
@@ -184,28 +174,27 @@ namespace DorleZo.classes
 
             private bool ShouldLogoOn(string SourceFile, string AutoOn, string AutoOff) {
             //onauto
-            bool ff = false;
+            bool IsOn = false;
             if (FoundInString(SourceFile, AutoOn) || AutoOn == "*")
             {
 
-                ff = true;
+                IsOn = true;
             }
             //offauto
 
             if (FoundInString(SourceFile, AutoOff) && AutoOff != "")
             {
 
-                ff = false;
+                IsOn = false;
             }
             
-            return ff;
+            return IsOn;
          }
 
         public Dictionary<string,string> CheckIfLogoInArray(InitInstance Init, int LogoID) {
 
             Dictionary<string, string> tmpArray = null;
-            ArrayList LogoArray = Init.LogoArray;
-            foreach (Dictionary<string, string> item in LogoArray)
+            foreach (Dictionary<string, string> item in Init.LogoArray)
             {
                 if (item["LogoIndex"] == LogoID.ToString())
                 {
@@ -240,7 +229,7 @@ namespace DorleZo.classes
         public void PlayLogoByID(InitInstance Init, playlist_item Item, VideoServer vidserv, string PlayMode,bool isreload=false)
         {
             bool isonair = false;
-            string ff="";
+            string NextComment="";
             foreach (playlist_item item in  Init.ParentWindow.MainPlaylist.PlayListHost.Children)
             {
                 if (item.CurrentState == "ONAIR")
@@ -249,9 +238,9 @@ namespace DorleZo.classes
                 }
                 if (item.SourceFile == "Comment.plyevent" & isonair)
                 {
-                    if (ff=="") { 
+                    if (NextComment=="") { 
 
-                    ff =item.GetFileNameOnly;
+                    NextComment =item.GetFileNameOnly;
                     }
 
                 }
@@ -261,8 +250,7 @@ namespace DorleZo.classes
             if (isreload)
             {
 
-                ArrayList atmp = new ArrayList();
-                this.CurrentLogos = (ArrayList)atmp.Clone();
+                this.CurrentLogos = new ArrayList();
 
             }
 
@@ -287,7 +275,7 @@ namespace DorleZo.classes
 
 
 
-                                vidserv.PlayLogoCG(tmpArray["LogoUri"], tmpArray["PlayLayer"], tmpArray["LogoMix"], item.LogoDelay, false, Item.SourceFile,ff,Item);
+                                vidserv.PlayLogoCG(tmpArray["LogoUri"], tmpArray["PlayLayer"], tmpArray["LogoMix"], item.LogoDelay, false, Item.SourceFile,NextComment,Item);
                                 CurrentLogos.Add(curLogo);
                             }
                         }
@@ -296,7 +284,7 @@ namespace DorleZo.classes
             }
             if (PlayMode == "cue")
             {
-                var tmpremoveArray = new ArrayList();
+                var KeptLogos = new ArrayList();
 
                 foreach (string[] a in CurrentLogos) {
                     bool foundinclips = false;
@@ -311,7 +299,7 @@ namespace DorleZo.classes
 
                                 Dictionary<string, string> tmpArray = CheckIfLogoInArray(Init, item.LogoID);
                                 string[] curLogo = { tmpArray["LogoIndex"], tmpArray["PlayLayer"], tmpArray["LogoMix"], tmpArray["LogoUri"] };
-                                tmpremoveArray.Add(curLogo);
+                                KeptLogos.Add(curLogo);
                                 foundinclips = true;
 
 
@@ -325,13 +313,13 @@ namespace DorleZo.classes
                     if (!foundinclips) {
                         double tmpcue = Convert.ToDouble(Init.GlobalCue);
                         if (tmpcue > 1) { tmpcue = Math.Round(tmpcue / 2); }
-                        vidserv.PlayLogoCG("",a[1],a[2],Convert.ToInt32(tmpcue),false, Item.SourceFile,ff,Item);
+                        vidserv.PlayLogoCG("",a[1],a[2],Convert.ToInt32(tmpcue),false, Item.SourceFile,NextComment,Item);
                     }
                 }
 
 
 
-                this.CurrentLogos = (ArrayList)tmpremoveArray.Clone();
+                this.CurrentLogos = KeptLogos;
 
 
 
