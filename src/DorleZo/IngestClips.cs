@@ -25,14 +25,14 @@ namespace DorleZo
             ArrayList removeUniqids = new ArrayList();
             ArrayList PlyWorking = new ArrayList();
 
-            foreach(string[] ll in PlytInserter)
+            foreach(string[] PlytItem in PlytInserter)
             {
-                removeUniqids.Add(ll[0]);
-                int IndextoInsert = GetIndexByUniqueID(ll[0]);
+                removeUniqids.Add(PlytItem[0]);
+                int IndextoInsert = GetIndexByUniqueID(PlytItem[0]);
                 if (IndextoInsert != -1)
                 {
-                    ArrayList testLIST = IngestPlyt(ll[1]);
-                    foreach (playlist_item PItem in testLIST)
+                    ArrayList TemplateItems = IngestPlyt(PlytItem[1]);
+                    foreach (playlist_item PItem in TemplateItems)
                     {
                         if (PItem.SourceFile == "Fix.plyevent")
                         {
@@ -95,11 +95,11 @@ namespace DorleZo
         int GetIndexByUniqueID(string UniqueID)
         {
             int index = -1;
-            foreach(playlist_item PIy in MainPlayList.PrimaryPlaylist.Children)
+            foreach(playlist_item Item in MainPlayList.PrimaryPlaylist.Children)
             {
-                if (PIy.UniqueID == UniqueID)
+                if (Item.UniqueID == UniqueID)
                 {
-                    index = MainPlayList.GetIndexByItem(PIy);
+                    index = MainPlayList.GetIndexByItem(Item);
                 }
             }
             return index;
@@ -118,24 +118,24 @@ namespace DorleZo
             string OutputString = "";
             if (File.Exists(filePath))
             {
-                if (!ImageExtensions.Contains(System.IO.Path.GetExtension(filePath).ToUpperInvariant()))
+                if (!NotProbedExtensions.Contains(System.IO.Path.GetExtension(filePath).ToUpperInvariant()))
                 {
                     try
                     {
                         filePath = "\"" + filePath + "\"";
 
-                        Process procer = new Process();
-                        procer.StartInfo.UseShellExecute = false;
-                        procer.StartInfo.RedirectStandardOutput = true;
-                        procer.StartInfo.CreateNoWindow = true;
-                        procer.StartInfo.WorkingDirectory = Path.GetDirectoryName(InitInstGlobal.AppPaths["ffmpeg"]) + "\\";
-                        procer.StartInfo.FileName = InitInstGlobal.AppPaths["ffmpeg"] + "\\ffprobe.exe";
-                        procer.StartInfo.Arguments = " -print_format json -show_chapters -loglevel quiet " + filePath;
-                        procer.Start();
-                        string strOutput = procer.StandardOutput.ReadToEnd();
-                        procer.WaitForExit(30000);
+                        Process ProbeProcess = new Process();
+                        ProbeProcess.StartInfo.UseShellExecute = false;
+                        ProbeProcess.StartInfo.RedirectStandardOutput = true;
+                        ProbeProcess.StartInfo.CreateNoWindow = true;
+                        ProbeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(InitInstGlobal.AppPaths["ffmpeg"]) + "\\";
+                        ProbeProcess.StartInfo.FileName = InitInstGlobal.AppPaths["ffmpeg"] + "\\ffprobe.exe";
+                        ProbeProcess.StartInfo.Arguments = " -print_format json -show_chapters -loglevel quiet " + filePath;
+                        ProbeProcess.Start();
+                        string strOutput = ProbeProcess.StandardOutput.ReadToEnd();
+                        ProbeProcess.WaitForExit(30000);
                         strOutput = strOutput.Replace("\r\n", "").Replace("\t", "");
-                        procer.Close();
+                        ProbeProcess.Close();
                         if (InitInstGlobal.ChapterSupport == "1")
                         {
                             bool enabled = false;
@@ -176,26 +176,25 @@ namespace DorleZo
         /// <returns></returns>
         TimeSpan GetMediaDuration(string filePath)
         {
-            string OriginalFile = filePath;
             TimeSpan OutputTimespan = new TimeSpan(0);
             if (File.Exists(filePath))
             {
-                if (!ImageExtensions.Contains(System.IO.Path.GetExtension(filePath).ToUpperInvariant()))
+                if (!NotProbedExtensions.Contains(System.IO.Path.GetExtension(filePath).ToUpperInvariant()))
                 {
                     try
                     {
                         filePath = "\"" + filePath + "\"";
 
-                        Process procer = new Process();
-                        procer.StartInfo.UseShellExecute = false;
-                        procer.StartInfo.RedirectStandardOutput = true;
-                        procer.StartInfo.CreateNoWindow = true;
-                        procer.StartInfo.WorkingDirectory = Path.GetDirectoryName(InitInstGlobal.AppPaths["ffmpeg"]) + "\\";
-                        procer.StartInfo.FileName = InitInstGlobal.AppPaths["ffmpeg"] + "\\ffprobe.exe";
-                        procer.StartInfo.Arguments = "-i " + filePath + " -show_entries format=duration -sexagesimal -v quiet -of csv=\"p=0\"";
-                        procer.Start();
-                        string strOutput = procer.StandardOutput.ReadToEnd();
-                        procer.WaitForExit(30000);
+                        Process ProbeProcess = new Process();
+                        ProbeProcess.StartInfo.UseShellExecute = false;
+                        ProbeProcess.StartInfo.RedirectStandardOutput = true;
+                        ProbeProcess.StartInfo.CreateNoWindow = true;
+                        ProbeProcess.StartInfo.WorkingDirectory = Path.GetDirectoryName(InitInstGlobal.AppPaths["ffmpeg"]) + "\\";
+                        ProbeProcess.StartInfo.FileName = InitInstGlobal.AppPaths["ffmpeg"] + "\\ffprobe.exe";
+                        ProbeProcess.StartInfo.Arguments = "-i " + filePath + " -show_entries format=duration -sexagesimal -v quiet -of csv=\"p=0\"";
+                        ProbeProcess.Start();
+                        string strOutput = ProbeProcess.StandardOutput.ReadToEnd();
+                        ProbeProcess.WaitForExit(30000);
                         strOutput = strOutput.Replace("\r\n", "");
                         if (TimeSpan.TryParse(strOutput, out OutputTimespan))
                         {
@@ -205,7 +204,7 @@ namespace DorleZo
                         {
                             OutputTimespan = new TimeSpan(0);
                         }
-                        procer.Close();
+                        ProbeProcess.Close();
                     }
                     catch
                     {
@@ -222,7 +221,6 @@ namespace DorleZo
             BackgroundWorker worker = (BackgroundWorker)sender;
             foreach (string[] FilePath in PlayListItemArray)
             {
-                int IngestFile2 = IngestFile;
                 string thisuniqid = FilePath[0];
                 TimeSpan Duration = GetMediaDuration(FilePath[1]);
                 ArrayList packager = new ArrayList();
@@ -234,7 +232,7 @@ namespace DorleZo
 
                 packager.Add(thisuniqid);
                 packager.Add(Duration);
-                packager.Add(IngestFile2);
+                packager.Add(IngestFile);
                 packager.Add(Chap);
                 worker.ReportProgress(0, packager);
                 IngestFile++;
@@ -295,7 +293,7 @@ namespace DorleZo
         #endregion
 
         #endregion
-        public static readonly List<string> ImageExtensions = new List<string> { ".JPG", ".JPEG", ".JPE", ".BMP", ".GIF", ".PNG", ".PY", ".PLYT" };
+        public static readonly List<string> NotProbedExtensions = new List<string> { ".JPG", ".JPEG", ".JPE", ".BMP", ".GIF", ".PNG", ".PY", ".PLYT" };
         public PlayList MainPlayList;
         public ArrayList PlayListItemArray;
         public CGLayer CGLayersGlobal;
