@@ -16,7 +16,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using static System.Collections.Specialized.BitVector32;
 using Application = System.Windows.Application;
 using Clipboard = System.Windows.Clipboard;
 using MessageBox = System.Windows.MessageBox;
@@ -400,7 +399,7 @@ namespace DorleZo {
             try {
 
                 bool ChangesDetected = false;
-                string Fileeees = "";
+                string ChangedFiles = "";
                 DorleZoHandlers.CheckFilesNow(this, PlayBrainClass);
 
                 string LogoFilePath = InitInst.AppPaths["StartUpPath"] + "cg\\logo.xml";
@@ -410,28 +409,28 @@ namespace DorleZo {
 
                 if (DorleZoCatsFile != File.GetLastWriteTime(CatsFilePath)) {
                     ChangesDetected = true;
-                    Fileeees += "cats.xml,";
+                    ChangedFiles += "cats.xml,";
                     DorleZoCatsFile = File.GetLastWriteTime(CatsFilePath);
                 }
                 if (CGFile != File.GetLastWriteTime(CGFilePath)) {
                     ChangesDetected = true;
-                    Fileeees += "cg.xml,";
+                    ChangedFiles += "cg.xml,";
                     CGFile = File.GetLastWriteTime(CGFilePath);
                 }
                 if (LogoFile != File.GetLastWriteTime(LogoFilePath)) {
-                    Fileeees += "logo.xml,";
+                    ChangedFiles += "logo.xml,";
                     ChangesDetected = true;
                     LogoFile = File.GetLastWriteTime(LogoFilePath);
                 }
                 if (DorleZoFile != File.GetLastWriteTime(DorleZoFilePath)) {
-                    Fileeees += "dorlezo.config,";
+                    ChangedFiles += "dorlezo.config,";
                     ChangesDetected = true;
                     DorleZoFile = File.GetLastWriteTime(DorleZoFilePath);
                 }
 
 
                 if (ChangesDetected) {
-                    SendMess("Changes Detected!", "The file(s) \"" + Fileeees.Remove(Fileeees.Length - 1) + "\" have been modified since DorleZo was last started. Should DorleZo accept the changes now?", "Yes & ReIngest", "filechanges");
+                    SendMess("Changes Detected!", "The file(s) \"" + ChangedFiles.Remove(ChangedFiles.Length - 1) + "\" have been modified since DorleZo was last started. Should DorleZo accept the changes now?", "Yes & ReIngest", "filechanges");
                 }
             } catch {
 
@@ -1121,11 +1120,11 @@ namespace DorleZo {
                 DropFromExplorer = ShuffleArrayList(DropFromExplorer); // re-order randomly
             }
 
-            ArrayList ToIngst = new ArrayList();
+            ArrayList ToIngest = new ArrayList();
             foreach (string FilePath in DropFromExplorer) {
 
                 if (Path.GetExtension(FilePath) == ".py") {
-                    HoverIndexPut = InsertPYFile(HoverIndexPut, FilePath, ToIngst, true, true);
+                    HoverIndexPut = InsertPYFile(HoverIndexPut, FilePath, ToIngest, true, true);
                 } else {
                     playlist_item PlayListItem = new playlist_item();
                     string GetRightID = PlayListItem.PlaylistItem_Create(FilePath, this, null);
@@ -1157,7 +1156,7 @@ namespace DorleZo {
                     string[] Results = { GetRightID, FilePath };
 
 
-                    ToIngst.Add(Results);
+                    ToIngest.Add(Results);
 
                 }
 
@@ -1168,9 +1167,9 @@ namespace DorleZo {
 
             }
 
-            IngestMaxFiles += ToIngst.Count;
+            IngestMaxFiles += ToIngest.Count;
             IngestingProcess(0, true);
-            DoIngestList(ToIngst);
+            DoIngestList(ToIngest);
         }
 
 
@@ -1290,9 +1289,9 @@ namespace DorleZo {
                     if (SplittedFile != "") {
                         playlist_item PlayListItem = new playlist_item();
 
-                        string FijnFile = SplittedFile.Replace(@"\\","\\");
+                        string UnescapedFile = SplittedFile.Replace(@"\\","\\");
 
-                        string GetRightID = PlayListItem.PlaylistItem_Create(FijnFile, this, null);
+                        string GetRightID = PlayListItem.PlaylistItem_Create(UnescapedFile, this, null);
                         PlayListItem.nametextbox.Text = "Loading " + PlayListItem.nametextbox.Text + "...";
                         if (!(HoverIndexPut < 0)) {
                             PrimaryPlaylist.Children.Insert(HoverIndexPut, PlayListItem);
@@ -1303,7 +1302,7 @@ namespace DorleZo {
 
 
 
-                        string[] Results = { GetRightID, FijnFile };
+                        string[] Results = { GetRightID, UnescapedFile };
                         PlayItems.Add(Results);
                     }
 
@@ -1325,23 +1324,23 @@ namespace DorleZo {
                 string[] SplitError = PythonLoad.Split(new string[] { "#ERROR:" }, StringSplitOptions.None);
 
 
-                ArrayList Temper = new ArrayList();
-                Temper.Add("");
-                Temper.Add("00:00:00.000");
-                Temper.Add("00:00:00.000");
-                Temper.Add(BackupStart);
-                Temper.Add(BackupStart);
-                Temper.Add("");
-                Temper.Add("True");
-                Temper.Add("00:00:00.000");
-                Temper.Add(SplitError[1]);
-                Temper.Add("");
-                Temper.Add("");
-                Temper.Add("");
-                Temper.Add("");
+                ArrayList ErrorFields = new ArrayList();
+                ErrorFields.Add("");
+                ErrorFields.Add("00:00:00.000");
+                ErrorFields.Add("00:00:00.000");
+                ErrorFields.Add(BackupStart);
+                ErrorFields.Add(BackupStart);
+                ErrorFields.Add("");
+                ErrorFields.Add("True");
+                ErrorFields.Add("00:00:00.000");
+                ErrorFields.Add(SplitError[1]);
+                ErrorFields.Add("");
+                ErrorFields.Add("");
+                ErrorFields.Add("");
+                ErrorFields.Add("");
                 playlist_item PlayListItem = new playlist_item();
 
-                PlayListItem = PlayListItem.PlaylistItem_Create("Error.plyevent", this, Temper);
+                PlayListItem = PlayListItem.PlaylistItem_Create("Error.plyevent", this, ErrorFields);
                 if (!(HoverIndexPut < 0)) {
                     PrimaryPlaylist.Children.Insert(HoverIndexPut, PlayListItem);
                     HoverIndexPut++;
@@ -1552,9 +1551,9 @@ namespace DorleZo {
                 if (SetToPlay != null) {
                     FindOne = SetToPlay;
                 } else {
-                    ArrayList Selectedz = GetSelected();
-                    if (Selectedz.Count > 0) {
-                        FindOne = (playlist_item)Selectedz[0];
+                    ArrayList Selected = GetSelected();
+                    if (Selected.Count > 0) {
+                        FindOne = (playlist_item)Selected[0];
                     }
                 }
 
@@ -1566,7 +1565,7 @@ namespace DorleZo {
                     int GetIndex = GetIndexByItem(FindOne);
 
                     InitInst.CGLayers.CurrentLogos = new ArrayList();
-                    FindOne.SetStartTime(DateTime.Now.AddSeconds(0));
+                    FindOne.SetStartTime(DateTime.Now);
                     PlayBrainClass.OnAirRow = null;
                     PlayBrainClass.CueRow = FindOne;
                     PlayBrainClass.TakeIt = true;
@@ -1627,23 +1626,23 @@ namespace DorleZo {
             }
         }
 
-        private ArrayList AddModulme(playlist_item SelIm, string Title) {
-            ArrayList Fixtime = new ArrayList();
-            Fixtime.Add("");
-            Fixtime.Add("00:00:00.000");
-            Fixtime.Add("00:00:00.000");
-            Fixtime.Add(SelIm.StartTime.ToString());
-            Fixtime.Add(SelIm.StartTime.ToString());
-            Fixtime.Add("");
-            Fixtime.Add("True");
-            Fixtime.Add("00:00:00.000");
-            Fixtime.Add(Title);
-            Fixtime.Add("");
-            Fixtime.Add("");
-            Fixtime.Add("");
-            Fixtime.Add("");
+        private ArrayList ModuleFields(playlist_item SelIm, string Title) {
+            ArrayList Fields = new ArrayList();
+            Fields.Add("");
+            Fields.Add("00:00:00.000");
+            Fields.Add("00:00:00.000");
+            Fields.Add(SelIm.StartTime.ToString());
+            Fields.Add(SelIm.StartTime.ToString());
+            Fields.Add("");
+            Fields.Add("True");
+            Fields.Add("00:00:00.000");
+            Fields.Add(Title);
+            Fields.Add("");
+            Fields.Add("");
+            Fields.Add("");
+            Fields.Add("");
 
-            return Fixtime;
+            return Fields;
         }
 
         private void MenuItem_Click_1(object sender, RoutedEventArgs e) {
@@ -1653,7 +1652,7 @@ namespace DorleZo {
                     int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
 
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Fix.plyevent", this, AddModulme(SelectedIndex, "Fix")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Fix.plyevent", this, ModuleFields(SelectedIndex, "Fix")));
 
                     BeginCalculate();
                 }
@@ -1670,7 +1669,7 @@ namespace DorleZo {
 
 
 
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Wait.plyevent", this, AddModulme(SelectedIndex, "Wait")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Wait.plyevent", this, ModuleFields(SelectedIndex, "Wait")));
 
 
                     BeginCalculate();
@@ -1684,7 +1683,7 @@ namespace DorleZo {
                 if (SelectedIndex.isAvailable) {
                     int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Comment.plyevent", this, AddModulme(SelectedIndex, "Comment")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Comment.plyevent", this, ModuleFields(SelectedIndex, "Comment")));
 
 
                     BeginCalculate();
@@ -1700,7 +1699,7 @@ namespace DorleZo {
                     playlist_item FixIt = new playlist_item();
 
 
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("GoTo.plyevent", this, AddModulme(SelectedIndex, "Not Defined!")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("GoTo.plyevent", this, ModuleFields(SelectedIndex, "Not Defined!")));
 
 
                     BeginCalculate();
@@ -1716,7 +1715,7 @@ namespace DorleZo {
                     playlist_item FixIt = new playlist_item();
 
 
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Hold.plyevent", this, AddModulme(SelectedIndex, "Hold")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Hold.plyevent", this, ModuleFields(SelectedIndex, "Hold")));
 
 
                     BeginCalculate();
@@ -1730,7 +1729,7 @@ namespace DorleZo {
                 if (SelectedIndex.isAvailable) {
                     int SelectedIndexIt = GetIndexByItem(SelectedIndex);
                     playlist_item FixIt = new playlist_item();
-                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Stop.plyevent", this, AddModulme(SelectedIndex, "STOP")));
+                    PrimaryPlaylist.Children.Insert(SelectedIndexIt, FixIt.PlaylistItem_Create("Stop.plyevent", this, ModuleFields(SelectedIndex, "STOP")));
 
                     BeginCalculate();
                 }
@@ -2025,31 +2024,31 @@ namespace DorleZo {
             AngleNowBack(source);
         }
 
-        private void AngleNow(Image mer) {
-            RotateTransform xforml = new RotateTransform(-10);
-            xforml.CenterX = mer.ActualWidth / 2;
-            xforml.CenterY = mer.ActualHeight / 2;
-            mer.RenderTransform = xforml;
+        private void AngleNow(Image button) {
+            RotateTransform rotate = new RotateTransform(-10);
+            rotate.CenterX = button.ActualWidth / 2;
+            rotate.CenterY = button.ActualHeight / 2;
+            button.RenderTransform = rotate;
         }
 
-        private void AngleNowBack(Image mer) {
-            RotateTransform xforml = new RotateTransform(0);
-            xforml.CenterX = mer.ActualWidth / 2;
-            xforml.CenterY = mer.ActualHeight / 2;
-            mer.RenderTransform = xforml;
+        private void AngleNowBack(Image button) {
+            RotateTransform rotate = new RotateTransform(0);
+            rotate.CenterX = button.ActualWidth / 2;
+            rotate.CenterY = button.ActualHeight / 2;
+            button.RenderTransform = rotate;
         }
         #endregion
 
         private void clearmissing_Click(object sender, RoutedEventArgs e) {
 
-            ArrayList RemoverExpiredPlayItem = new ArrayList();
+            ArrayList RemoveMissingPlayItem = new ArrayList();
             foreach (playlist_item PlayItem in PlayListHost.Children) {
                 if ((PlayItem.isAvailable || PlayItem.CurrentState == "ASRUN") && PlayItem.isMissing == true) {
-                    RemoverExpiredPlayItem.Add(PlayItem);
+                    RemoveMissingPlayItem.Add(PlayItem);
                 }
             }
 
-            foreach (playlist_item PlayItem in RemoverExpiredPlayItem) {
+            foreach (playlist_item PlayItem in RemoveMissingPlayItem) {
                 PlayListHost.Children.Remove(PlayItem);
             }
 
