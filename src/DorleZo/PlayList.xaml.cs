@@ -957,11 +957,11 @@ namespace DorleZo {
                         PlugInGuiWindow.SourceFile = PlItem.SourceFile;
                         PlugInGuiWindow.currentIndex = GetIndexByItem(PlItem);
                         PlugInGuiWindow.CurrentItem = PlItem;
-                        PlugInGuiWindow.loadmer = PlItem.PlugInsCommands;
-                        PlugInGuiWindow.Initer = InitInst;
-                        PlugInGuiWindow.PlayLister = this;
+                        PlugInGuiWindow.PlugInsCommands = PlItem.PlugInsCommands;
+                        PlugInGuiWindow.InitInst = InitInst;
+                        PlugInGuiWindow.PlayListForm = this;
                         PlugInGuiWindow.PlayItems = PlayItems;
-                        PlugInGuiWindow.MyPlug = PythonConfig;
+                        PlugInGuiWindow.PythonConfig = PythonConfig;
                         PlugInGuiWindow.Show();
                     }
 
@@ -1263,10 +1263,10 @@ namespace DorleZo {
                         PlugInGuiWindow.SourceFile = SingleFile;
                         PlugInGuiWindow.currentIndex = HoverIndexPut;
                         PlugInGuiWindow.CurrentItem = PlayListItem;
-                        PlugInGuiWindow.Initer = InitInst;
-                        PlugInGuiWindow.PlayLister = this;
+                        PlugInGuiWindow.InitInst = InitInst;
+                        PlugInGuiWindow.PlayListForm = this;
                         PlugInGuiWindow.PlayItems = PlayItems;
-                        PlugInGuiWindow.MyPlug = PythonConfig;
+                        PlugInGuiWindow.PythonConfig = PythonConfig;
                         PlugInGuiWindow.Show();
                     }
 

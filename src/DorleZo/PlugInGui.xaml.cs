@@ -15,15 +15,15 @@ namespace DorleZo
         public int currentIndex = 0;
         public bool isOffline;
         public DorleZo.classes.pythonplug PythonPlugIn;
-        public DorleZo.classes.InitInstance Initer;
-        public PlayList PlayLister;
+        public DorleZo.classes.InitInstance InitInst;
+        public PlayList PlayListForm;
         public string SourceFile;
         public System.Collections.ArrayList PlayItems;
         public playlist_item CurrentItem;
 
         private string[] MyItems;
-        public string MyPlug;
-        public string loadmer = "";
+        public string PythonConfig;
+        public string PlugInsCommands = "";
 
         public PlugInGui()
         {
@@ -34,18 +34,17 @@ namespace DorleZo
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
 
-            string DorleZoVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             this.Title = "PlugIn Manager (" + Path.GetFileNameWithoutExtension(SourceFile) + ") | " + Application.ResourceAssembly.GetName().Name;
-            MyItems = MyPlug.Split(',');
+            MyItems = PythonConfig.Split(',');
             int i = 0;
             foreach (string item in MyItems) {
                 if (item != "")
                 {
                     pluginitem pi = new pluginitem();
                     pi.option_name.Content = item;
-                    if (loadmer != "")
+                    if (PlugInsCommands != "")
                     {
-                        pi.option_value.Text = loadmer.Split(';')[i].Replace("\\\\","\\");
+                        pi.option_value.Text = PlugInsCommands.Split(';')[i].Replace("\\\\","\\");
                     }
                     else {
                         pi.option_value.Text = "";
@@ -94,7 +93,7 @@ namespace DorleZo
             }
             if (EmptyLeft)
             {
-                PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexByItem(CurrentItem));
+                PlayListForm.PrimaryPlaylist.Children.RemoveAt(PlayListForm.GetIndexByItem(CurrentItem));
             }
             this.Close();
         }
@@ -111,7 +110,6 @@ namespace DorleZo
         public void CheckAndApply()
         {
 
-            ArrayList allpluginsettings = new ArrayList();
             string CToSend = "";
             bool EmptyLeft = false;
             foreach (pluginitem item in pluginguipnale.Children) {
@@ -132,24 +130,24 @@ namespace DorleZo
 
                 if (!isOffline)
                 {
-                    string playerr = PlayLister.PythonClass.LoadPlugin(CurrentItem.SourceFile, "load", PlayLister.InitInst, CurrentItem.PlugInsCommands);
-                    if (playerr != "0")
+                    string PythonLoad = PlayListForm.PythonClass.LoadPlugin(CurrentItem.SourceFile, "load", PlayListForm.InitInst, CurrentItem.PlugInsCommands);
+                    if (PythonLoad != "0")
                     {
 
 
 
-                        PlayLister.LoadByGui(CurrentItem, true);
+                        PlayListForm.LoadByGui(CurrentItem, true);
 
-                        PlayLister.PrimaryPlaylist.Children.RemoveAt(PlayLister.GetIndexByItem(CurrentItem));
+                        PlayListForm.PrimaryPlaylist.Children.RemoveAt(PlayListForm.GetIndexByItem(CurrentItem));
 
                     }
                     else {
                         CurrentItem.MustIngest = false;
-                        PlayLister.BeginCalculate();
+                        PlayListForm.BeginCalculate();
                     }
                 }
                 else {
-                    PlayLister.BeginCalculate();
+                    PlayListForm.BeginCalculate();
                 }
 
                 this.Close();
