@@ -21,9 +21,8 @@ namespace DorleZo
         double valueright = 0;
         public int frameratemsbase = 40; //ms = 25F/s
         public int framerate = 25;
-        TimeSpan ts2;
         public DispatcherTimer MainTimer = new DispatcherTimer();
-        bool isavia = false;
+        bool isMediaOpened = false;
         public ClipPlayer()
         {
             InitializeComponent();
@@ -71,8 +70,6 @@ namespace DorleZo
 
             }));
 
-            System.Version AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            string AppVersionStr = AppVersion.ToString();
 
             this.Title = "Video Manager | " + System.Windows.Application.ResourceAssembly.GetName().Name;
         }
@@ -92,7 +89,7 @@ namespace DorleZo
 
             valueright = timeslider.Maximum;
             tcout.Tag = new double[] { marginleft, timeslider.Maximum };
-            isavia = true;
+            isMediaOpened = true;
         }
 
         private void slugger_PreviewMouseMove(object sender, MouseEventArgs e)
@@ -206,7 +203,7 @@ namespace DorleZo
 
         private void timeslider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (isavia)
+            if (isMediaOpened)
             {
                 if (!isplaying)
                 {

@@ -29,7 +29,7 @@ namespace DorleZo
             InitializeComponent();
         }
 
-        public void InitBullet(string BulletMode,string BulletName,int CurrentLogo,int LogoDelayer,ArrayList Lister,playlist_item ParentPanel)
+        public void InitBullet(string BulletMode,string BulletName,int CurrentLogo,int LogoDelayer,ArrayList CGValues,playlist_item ParentPanel)
         {
             MyParent = ParentPanel;
             if (BulletMode == "cg")
@@ -37,27 +37,27 @@ namespace DorleZo
                 CurrentBulletMode = BulletMode;
                 LogoMode = BulletMode;
                 LogoText.Text = BulletName;
-                CGID = Convert.ToInt32(Lister[0]);
+                CGID = Convert.ToInt32(CGValues[0]);
                 LogoID = CurrentLogo;
-                CGLayer = Convert.ToInt32(Lister[1]);
+                CGLayer = Convert.ToInt32(CGValues[1]);
                 CGUpTime = new TimeSpan(0);
-                if (TimeSpan.TryParse(Lister[2].ToString(), out CGUpTime))
+                if (TimeSpan.TryParse(CGValues[2].ToString(), out CGUpTime))
                 {
-                    CGUpTime = TimeSpan.Parse(Lister[2].ToString());
+                    CGUpTime = TimeSpan.Parse(CGValues[2].ToString());
                 }
                 CGDowntime = new TimeSpan(0);
-                if (TimeSpan.TryParse(Lister[3].ToString(), out CGDowntime))
+                if (TimeSpan.TryParse(CGValues[3].ToString(), out CGDowntime))
                 {
-                    CGDowntime = TimeSpan.Parse(Lister[3].ToString());
+                    CGDowntime = TimeSpan.Parse(CGValues[3].ToString());
                 }
                 CGDuration = new TimeSpan(0);
-                if (TimeSpan.TryParse(Lister[4].ToString(), out CGDuration))
+                if (TimeSpan.TryParse(CGValues[4].ToString(), out CGDuration))
                 {
-                    CGDuration = TimeSpan.Parse(Lister[4].ToString());
+                    CGDuration = TimeSpan.Parse(CGValues[4].ToString());
                 }
-                PostURL = Convert.ToBoolean(Lister[5]);
-                CGSource = Lister[6].ToString();
-                CGMix = Convert.ToInt32(Lister[7]);
+                PostURL = Convert.ToBoolean(CGValues[5]);
+                CGSource = CGValues[6].ToString();
+                CGMix = Convert.ToInt32(CGValues[7]);
 
                 LogoHolder.BorderBrush = (SolidColorBrush)new BrushConverter().ConvertFrom("#f9f871");
                 LogoHolder.Background = (SolidColorBrush)new BrushConverter().ConvertFrom("#f9f871");

@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Forms;
-using System.Web.UI;
 using System.IO;
 
 namespace DorleZo
@@ -33,14 +32,14 @@ namespace DorleZo
         private void Image_MouseUp(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
 
-            FolderBrowserDialog openFileDialog1 = new FolderBrowserDialog();
-            DialogResult result = openFileDialog1.ShowDialog();
+            FolderBrowserDialog folderDialog = new FolderBrowserDialog();
+            DialogResult result = folderDialog.ShowDialog();
             if (result == System.Windows.Forms.DialogResult.OK)
             {
                
-                if (Directory.Exists(openFileDialog1.SelectedPath))
+                if (Directory.Exists(folderDialog.SelectedPath))
                 {
-                    this.option_value.Text = openFileDialog1.SelectedPath+"\\";
+                    this.option_value.Text = folderDialog.SelectedPath+"\\";
                 }
             }
         }
