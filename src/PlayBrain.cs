@@ -35,11 +35,11 @@ namespace DorleZo
                 }
 
                 // Seek into the position from the start:
-                int CurrentDBI = PlayListForm.GetIndexByItem(StartItem);
+                int StartIndex = PlayListForm.GetIndexByItem(StartItem);
                 foreach (playlist_item plist in PlayListForm.PrimaryPlaylist.Children)
                 {
-                    int DBI = PlayListForm.GetIndexByItem(plist);
-                    if (DBI <= CurrentDBI) 
+                    int ItemIndex = PlayListForm.GetIndexByItem(plist);
+                    if (ItemIndex <= StartIndex) 
                     {
                         plist.Push("asrun");
                     }
@@ -446,18 +446,18 @@ namespace DorleZo
                     if (OnAirRow != null)
                     {
                         int PrimaryIndex = PlayListForm.GetIndexByItem(OnAirRow);
-                        foreach (playlist_item HowListItem in PlayListForm.PrimaryPlaylist.Children)
+                        foreach (playlist_item ListItem in PlayListForm.PrimaryPlaylist.Children)
                         {
-                            HowListItem.Push("");
+                            ListItem.Push("");
 
-                            if (PlayListForm.GetIndexByItem(HowListItem) < PrimaryIndex)
+                            if (PlayListForm.GetIndexByItem(ListItem) < PrimaryIndex)
                             {
-                                HowListItem.Push("asrun");
+                                ListItem.Push("asrun");
 
                             }
-                            if (PlayListForm.GetIndexByItem(HowListItem) == PrimaryIndex)
+                            if (PlayListForm.GetIndexByItem(ListItem) == PrimaryIndex)
                             {
-                                HowListItem.Push("onair");
+                                ListItem.Push("onair");
 
                             }
                         }
@@ -533,13 +533,13 @@ namespace DorleZo
 
 
 
-        private string SeekToTime(TimeSpan Elm, InitInstance PlayInstance) 
+        private string SeekToTime(TimeSpan Position, InitInstance PlayInstance) 
         {
 
             double GlobalTotalFrames = PlayInstance.GlobalTotalFrames;
             double OneFrameTime = 1000 / GlobalTotalFrames;
 
-            double ValueFrames = Elm.TotalMilliseconds / OneFrameTime;
+            double ValueFrames = Position.TotalMilliseconds / OneFrameTime;
     
 
             return Math.Round(ValueFrames).ToString();
