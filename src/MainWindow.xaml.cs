@@ -126,10 +126,10 @@ namespace DorleZo
                     CopyDG.Clear();
                     for (int i = 0; i < MainPlaylist.PrimaryPlaylist.Children.Count; i++)
                     {
-                        playlist_item DRagRow = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[i];
-                        if (DRagRow.IsSelected)
+                        playlist_item SelectedRow = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[i];
+                        if (SelectedRow.IsSelected)
                         {
-                            CopyDG.Add(DRagRow);
+                            CopyDG.Add(SelectedRow);
                         }
                     }
                 }
@@ -159,10 +159,10 @@ namespace DorleZo
                     CopyDG.Clear();
                     for (int i = 0; i < MainPlaylist.PrimaryPlaylist.Children.Count; i++)
                     {
-                        playlist_item DRagRow = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[i];
-                        if (DRagRow.IsSelected)
+                        playlist_item SelectedRow = (playlist_item)MainPlaylist.PrimaryPlaylist.Children[i];
+                        if (SelectedRow.IsSelected)
                         {
-                            CopyDG.Add(DRagRow);
+                            CopyDG.Add(SelectedRow);
                         }
                     }
                 }
@@ -630,7 +630,6 @@ namespace DorleZo
 
         private void importplugin_Click(object sender, RoutedEventArgs e)
         {
-            ArrayList MessList = new ArrayList();
             Microsoft.Win32.OpenFileDialog openFileDialog = new Microsoft.Win32.OpenFileDialog();
             openFileDialog.Title = "Import Plugins";
             openFileDialog.Filter = "DorleZo Plusgin File (*.zip)|*.zip";
@@ -644,13 +643,13 @@ namespace DorleZo
                 var files = Directory.GetFiles(ExtractPath, "*.py", SearchOption.TopDirectoryOnly);
                 foreach (var item in files)
                 {
-                    ArrayList Dinfs = GetPlugInInfos(item);
-                    if (Dinfs.Count != 0)
+                    ArrayList PlugInInfos = GetPlugInInfos(item);
+                    if (PlugInInfos.Count != 0)
                     {
-                        string version = Dinfs[0].ToString();
-                        string creator = Dinfs[1].ToString();
-                        string license = Dinfs[2].ToString();
-                        string dorlezoversion = Dinfs[3].ToString();
+                        string version = PlugInInfos[0].ToString();
+                        string creator = PlugInInfos[1].ToString();
+                        string license = PlugInInfos[2].ToString();
+                        string dorlezoversion = PlugInInfos[3].ToString();
                         try
                         {
                             dorlezoversion = dorlezoversion.Trim();
@@ -799,7 +798,7 @@ namespace DorleZo
 
         public ArrayList GetPlugInInfos(String PlugInFile)
         {
-            System.Collections.ArrayList Ad = new System.Collections.ArrayList();
+            System.Collections.ArrayList Infos = new System.Collections.ArrayList();
             String Version = "";
             String Creator = "";
             String License = "";
@@ -828,11 +827,11 @@ namespace DorleZo
                     }
                 }
             }
-            Ad.Add(Version);
-            Ad.Add(Creator);
-            Ad.Add(License);
-            Ad.Add(DorleZoV);
-            return Ad;
+            Infos.Add(Version);
+            Infos.Add(Creator);
+            Infos.Add(License);
+            Infos.Add(DorleZoV);
+            return Infos;
         }
     }
 }

@@ -134,7 +134,7 @@ namespace DorleZo
             {
                 SetSourceFile(ImportedFile, "");
                 MustIngest = true;
-                UniqueID = System.Guid.NewGuid().ToString("N") ?? "";
+                UniqueID = System.Guid.NewGuid().ToString("N");
                 TC_IN = new TimeSpan(0);
                 TC_OUT = new TimeSpan(0);
                 if (SourceFile != "Error.plyevent")
@@ -204,7 +204,7 @@ namespace DorleZo
 
                 if (UniqueID == "")
                 {
-                    UniqueID = System.Guid.NewGuid().ToString("N") ?? "";
+                    UniqueID = System.Guid.NewGuid().ToString("N");
                 }
 
               

@@ -168,10 +168,8 @@ namespace DorleZo.classes
 
                 PlayListForm.PrimaryPlaylist.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(delegate
                 {
-                    int num1 = 0;
                     foreach (playlist_item itemo in PlayListForm.PrimaryPlaylist.Children)
                     {
-                        Dictionary<string, string> dict = new Dictionary<string, string>();
 
                         XmlElement node = doc.CreateElement(String.Empty, "item", string.Empty);
                         node.SetAttribute("ply_id", itemo.UniqueID);
@@ -191,19 +189,19 @@ namespace DorleZo.classes
                         node.SetAttribute("ply_cats", itemo.Cats);
 
                         string LOGOID = "";
-                        foreach (bullet_logocg itemobbb in itemo.cglogopanel.Children)
+                        foreach (bullet_logocg bullet in itemo.cglogopanel.Children)
                         {
-                            if (itemobbb.CurrentBulletMode == "logo")
+                            if (bullet.CurrentBulletMode == "logo")
                             {
-                                LOGOID = LOGOID + itemobbb.LogoID.ToString() + ",";
+                                LOGOID = LOGOID + bullet.LogoID.ToString() + ",";
                             }
                         }
                         string CGID = "";
-                        foreach (bullet_logocg itemobbb in itemo.cglogopanel.Children)
+                        foreach (bullet_logocg bullet in itemo.cglogopanel.Children)
                         {
-                            if (itemobbb.CurrentBulletMode == "cg")
+                            if (bullet.CurrentBulletMode == "cg")
                             {
-                                CGID = CGID + itemobbb.LogoID.ToString() + ",";
+                                CGID = CGID + bullet.LogoID.ToString() + ",";
                             }
                         }
                         node.SetAttribute("ply_logo", LOGOID);
@@ -212,7 +210,6 @@ namespace DorleZo.classes
                         element1.AppendChild(node);
 
 
-                        num1++;
                     }
 
                   
