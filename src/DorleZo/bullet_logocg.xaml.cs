@@ -14,7 +14,6 @@ namespace DorleZo
         public string CurrentBulletMode;
         public int LogoID;
         public int LogoDelay;
-        public string LogoMode;
         public int CGID;
         public int CGLayer;
         public TimeSpan CGUpTime = new TimeSpan(0);
@@ -35,7 +34,6 @@ namespace DorleZo
             if (BulletMode == "cg")
             {
                 CurrentBulletMode = BulletMode;
-                LogoMode = BulletMode;
                 LogoText.Text = BulletName;
                 CGID = Convert.ToInt32(CGValues[0]);
                 LogoID = CurrentLogo;
@@ -65,7 +63,6 @@ namespace DorleZo
             if (BulletMode == "logo")
             {
                 CurrentBulletMode = BulletMode;
-                LogoMode = BulletMode;
                 LogoText.Text = BulletName;
                 LogoID = CurrentLogo;
                 LogoDelay = LogoDelayer;
@@ -95,12 +92,12 @@ namespace DorleZo
                 }
                 if (MyParent.CurrentState == "ONAIR")
                 {
-                    if (LogoMode == "logo")
+                    if (CurrentBulletMode == "logo")
                     {
                         MyParent.cglogopanel.Children.Remove(this);
                         MyParent.PlayListMainCom.InitInst.CGLayers.PlayLogoByID(MyParent.PlayListMainCom.InitInst, MyParent, MyParent.PlayListMainCom.VideoServerClass, "cue", false);
                     }
-                    if (LogoMode == "cg")
+                    if (CurrentBulletMode == "cg")
                     {
                         MyParent.cglogopanel.Children.Remove(this);
                     }

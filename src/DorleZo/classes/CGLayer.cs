@@ -260,7 +260,7 @@ namespace DorleZo.classes
                 foreach (bullet_logocg item in Item.cglogopanel.Children)
                 {
 
-                    if (item.LogoMode == "logo")
+                    if (item.CurrentBulletMode == "logo")
                     {
 
                         Dictionary<string, string> tmpArray = CheckIfLogoInArray(Init, item.LogoID);
@@ -291,7 +291,7 @@ namespace DorleZo.classes
                     foreach (bullet_logocg item in Item.cglogopanel.Children)
                     {
 
-                        if (item.LogoMode == "logo")
+                        if (item.CurrentBulletMode == "logo")
                         {
 
                             if (item.LogoID.ToString() == a[0])
